@@ -442,6 +442,7 @@ namespace PRITENIX.DATA
             return new ReturnValues.ReturnValue__OK_Error { Result = ReturnValues.ResultEnum__OK_Error.OK };
         }
         readonly private HttpClient _httpClient;
+        private string DownloadsHost => _httpClient.BaseAddress.ToString().TrimEnd('/'); // setting DownloadsBaseAddress
         public readonly SecureDataService _secureDataService;
         public IPathsService _pathService;
 
@@ -709,6 +710,7 @@ namespace PRITENIX.DATA
                                                     this,
                                                     (bitCount, bitPosition, item) => new UcinnaLatkaItem(bitCount, bitPosition, item));
                     UcinnaLatkaItems = retvalobjectuci.Item1;
+                    iActBit = retvalobjectuci.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load ucinne latky: {retvalobjectuci.Item1.Count}");
 
                     //
@@ -718,6 +720,7 @@ namespace PRITENIX.DATA
                                             this,
                                             (bitCount, bitPosition, item) => new DrzitelPovoleniItem(bitCount, bitPosition, item));
                     DrzitelPovoleniItems = retvalobjectdrzitel.Item1;
+                    iActBit = retvalobjectdrzitel.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load drzitel povoleni: {DrzitelPovoleniItems.Count}");
 
                     //
@@ -727,6 +730,7 @@ namespace PRITENIX.DATA
                                             this,
                                             (bitCount, bitPosition, item) => new VyrobceItem(bitCount, bitPosition, item));
                     VyrobceItems = retvalobjectvyrobce.Item1;
+                    iActBit = retvalobjectvyrobce.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load vyrobce: {VyrobceItems.Count}");
 
                     //
@@ -736,6 +740,7 @@ namespace PRITENIX.DATA
                                             this,
                                             (bitCount, bitPosition, item) => new RozhodnutiItem(bitCount, bitPosition, item));
                     RozhodnutiItems = retvalobjectrozhd.Item1;
+                    iActBit = retvalobjectrozhd.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load vyrobce: {retvalobjectrozhd.Item1.Count}");
 
                     //
@@ -745,6 +750,7 @@ namespace PRITENIX.DATA
                                             this,
                                             (bitCount, bitPosition, item) => new FormaItem(bitCount, bitPosition, item));
                     FormaItems = retvalobjectforma.Item1;
+                    iActBit = retvalobjectforma.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load forma: {retvalobjectforma.Item1.Count}");
 
                     //
@@ -754,6 +760,7 @@ namespace PRITENIX.DATA
                                             this,
                                             (bitCount, bitPosition, item) => new BiologickaFunkceItem(bitCount, bitPosition, item));
                     BiologickaFunkceItems = retvalobjectbiolfcn.Item1;
+                    iActBit = retvalobjectbiolfcn.Item2;
                     _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load biologivka funkce: {retvalobjectbiolfcn.Item1.Count}");
                     //
                     // MENU ITEMS Left and TOP
@@ -764,6 +771,7 @@ namespace PRITENIX.DATA
                     //
                     // LOAD PRODUCTS and UPDATE WITH PRICES
                     //
+                    IsOrderInquiryOfferSaveEnabled = false; // building products and prices must not save over the stored basket; LoadState below switches it back on
                     string sKeyAllProdsName = MOD_APLIKACE__AppUserMode == AppUserMode.admin_user ? "welrovel_produkty_poweruser.json" : "welrovel_produkty_all.json";
 
                     var retvalobjectprods = await itemLoader.ONLINE_LoadItemsFromFileAsync<ProductItem, ProductItemJSON>(sKeyAllProdsName, iActBit, ONLINE_or_WASM,
@@ -1484,7 +1492,7 @@ namespace PRITENIX.DATA
         {
             try
             {
-                string downloadServiceUrl = $"https://downloads.example/api/download/downloadfile/{fileName}_{md5Hash}";
+                string downloadServiceUrl = $"{DownloadsHost}/api/download/downloadfile/{fileName}_{md5Hash}";
                 string localFilePath = GetLocalFilePath(fileName, md5Hash);
 
                 using HttpClient httpClient = new HttpClient();
@@ -1522,7 +1530,7 @@ namespace PRITENIX.DATA
         {
             try
             {
-                string downloadServiceUrl = $"https://downloads.example/api/download/downloadfile/{fileName}_{md5Hash}";
+                string downloadServiceUrl = $"{DownloadsHost}/api/download/downloadfile/{fileName}_{md5Hash}";
                 var filePath = GetLocalFilePath(fileName, md5Hash);
 
                 using HttpClient httpClient = new HttpClient();
@@ -1558,7 +1566,7 @@ namespace PRITENIX.DATA
                 string fileType = parts[0];
                 string providedMD5 = parts[1];
 
-                string standardUrl = "https://downloads.example/api/download/downloadfile/";
+                string standardUrl = $"{DownloadsHost}/api/download/downloadfile/";
                 string downloadServiceUrl = $"{standardUrl}{fileType}_{providedMD5}{extension}";
 
                 using HttpClient httpClient = new HttpClient();
@@ -1607,7 +1615,7 @@ namespace PRITENIX.DATA
                 string providedMD5 = parts[1];
 
 
-                string standardUrl = "https://downloads.example/api/download/downloadfile/";
+                string standardUrl = $"{DownloadsHost}/api/download/downloadfile/";
                 string downloadServiceUrl = $"{standardUrl}{fileType}_{providedMD5}{extension}";
 
                 using HttpClient httpClient = new HttpClient();
@@ -1658,7 +1666,7 @@ namespace PRITENIX.DATA
         {
             try
             {
-                string downloadServiceUrl = $"https://downloads.example/api/download/downloadfile/{fileName}";
+                string downloadServiceUrl = $"{DownloadsHost}/api/download/downloadfile/{fileName}";
                 using HttpClient httpClient = new HttpClient();
                 HttpResponseMessage response = await httpClient.GetAsync(downloadServiceUrl);
                 if (response.IsSuccessStatusCode)

@@ -457,7 +457,7 @@ namespace PRITENIX.DATA
                                         produkt.OBJEDNAVKAPOPTAVKA_nabizena_cena = (decimal)detail.OBJEDNAVKAPOPTAVKA_nabizena_cena;
 
                                         /* musime nastavit pro ulozeni NABIZENE CENY */
-                                        produkt.OBJEDNAVKAPOPTAVKA_povolit_poptavku = true;
+                                        produkt.OBJEDNAVKAPOPTAVKA_povolit_nabidku = true;
                                     }
                                 }
 

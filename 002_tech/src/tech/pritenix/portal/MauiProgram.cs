@@ -1,0 +1,74 @@
+using PRITENIX.DATA;
+using PRITENIX.HUB;
+using PRITENIX.Paths;
+using PRITENIX.Service;
+
+namespace tech.pritenix.portal;
+
+/// <summary>
+/// The program's start (the MAUI app's MauiProgram, now a Blazor Server host): registers the
+/// services, gives the installation its id and creates the hub client, whose timer connects to
+/// the hub and loads the data.
+/// </summary>
+public static class MauiProgram
+{
+    public static async Task Main(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        AddPortalServices(builder.Services, builder.Configuration);
+        var app = builder.Build();
+        var hubClient = app.Services.GetRequiredService<SignalRService>();
+        // Orders and inquiries queued before the last stop are sent again once connected.
+        await hubClient.CheckForPendingOrdersAsync();
+        await hubClient.CheckForPendingInquiriesAsync();
+        await app.RunAsync();
+    }
+
+    /// <summary>
+    /// Every service as the MAUI app held it: one user per running program, so all singletons.
+    /// Settings: HubUrl, DownloadsBaseAddress, AppDataDirectory (default: the user's local app data).
+    /// </summary>
+    public static IServiceCollection AddPortalServices(IServiceCollection services, IConfiguration config)
+    {
+        var root = config["AppDataDirectory"] is { Length: > 0 } dir ? dir
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Pritenix");
+        var paths = new PathsService(root);
+        Microsoft.Maui.Storage.Preferences.StorageFile = Path.Combine(root, "preferences.json");
+
+        services.AddSingleton<IPathsService>(paths);
+        services.AddSingleton<ToastService>();
+        services.AddSingleton<SecureDataService>();
+        services.AddSingleton(new HttpClient { BaseAddress = new Uri(config["DownloadsBaseAddress"] ?? "http://127.0.0.1:5100/") });
+        services.AddSingleton<IPage_Admin_State, Page_Admin_State>();
+        services.AddSingleton<IPage_PowerUser_State, Page_PowerUser_State>();
+        services.AddSingleton<IPage_Novinky_State, Page_Novinky_State>();
+        services.AddSingleton<IPage_Doporucujeme_State, Page_Doporucujeme_State>();
+        services.AddSingleton<IPage_Akce_State, Page_Akce_State>();
+        services.AddSingleton<IPage_ObjednavkaPoptavkaNabidka_State, Page_ObjednavkaPoptavkaNabidka_State>();
+        services.AddSingleton<IPage_Faktury_State, Page_Faktury_State>();
+        services.AddSingleton<IPage_Objednavky_State, Page_Objednavky_State>();
+        services.AddSingleton<IPage_Poptavky_State, Page_Poptavky_State>();
+        services.AddSingleton<IPage_MojeFirma_State, Page_MojeFirma_State>();
+        services.AddSingleton<IPage_WelrovelCzech_State, Page_WelrovelCzech_State>();
+        services.AddSingleton<IPage_WelrovelCzechGold_State, Page_WelrovelCzechGold_State>();
+        services.AddSingleton<IPage_OchranaRostlin_State, Page_OchranaRostlin_State>();
+        services.AddSingleton<IPage_Balicky_State, Page_Balicky_State>();
+        services.AddSingleton<IPage_Hnojiva_State, Page_Hnojiva_State>();
+        services.AddSingleton<IPage_Biostimulanty_State, Page_Biostimulanty_State>();
+        services.AddSingleton<IPage_Osiva_State, Page_Osiva_State>();
+        services.AddSingleton<IPage_Komodity_State, Page_Komodity_State>();
+        services.AddSingleton<IPage_DlePouziti_State, Page_DlePouziti_State>();
+        // The installation id every hub message carries: made once, kept by SecureDataService,
+        // set before anything can talk to the hub.
+        services.AddSingleton(sp => SetInstallationId(ActivatorUtilities.CreateInstance<GlobalData>(sp), sp.GetRequiredService<SecureDataService>()));
+        services.AddSingleton<StoreDataService>();
+        services.AddSingleton(sp => ActivatorUtilities.CreateInstance<SignalRService>(sp, config["HubUrl"] ?? "http://127.0.0.1:5100/hub"));
+        return services;
+    }
+
+    private static GlobalData SetInstallationId(GlobalData globalData, SecureDataService secureDataService)
+    {
+        globalData.InstallationId = secureDataService.GetInstallationIdAsync().GetAwaiter().GetResult();
+        return globalData;
+    }
+}

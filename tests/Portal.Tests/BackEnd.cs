@@ -1,0 +1,106 @@
+using System.Collections.Concurrent;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using PRITENIX.DATA;
+using PRITENIX.HUB;
+using PRITENIX.ReturnValues;
+using PRITENIX.Service;
+using tech.pritenix.portal;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Portal.Tests;
+
+/// <summary>
+/// Test back-end on 127.0.0.1: serves the files of Data/ like the download service ("name_md5")
+/// and answers queued orders/inquiries with the status their note names (default HOTOVO).
+/// </summary>
+public sealed class BackEnd : IDisposable
+{
+    public static readonly ConcurrentQueue<DATA_OBJEDNAVKAPOPTAVKA_SEND_State_GUIDs_Reference> Received = new();
+    public static readonly string[] Common = ["welrovel_appsettings_all.json", "welrovel_oznaceni_all.json", "welrovel_pouziti_all.json",
+        "welrovel_ucinnelatky_all.json", "welrovel_drzitelpovoleni_all.json", "welrovel_vyrobce_all.json", "welrovel_rozhodnuti_all.json",
+        "welrovel_forma_all.json", "welrovel_biologickefunkce_all.json"];
+
+    private readonly WebApplication _app;
+    public string Dir { get; } = Directory.CreateTempSubdirectory("portal-srv").FullName;
+    public string Url => _app.Urls.First();
+
+    public BackEnd()
+    {
+        foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
+            File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+        string Read(string f) => File.ReadAllText(Path.Combine(Dir, f));
+        File.WriteAllText(Path.Combine(Dir, "welrovel_user_U1.json"), $"[{Read("welrovel_company_C1.json")}]");
+        File.WriteAllText(Path.Combine(Dir, "welrovel_users_admin.json"), $"[{Read("welrovel_company_C1.json")}]");
+        File.WriteAllText(Path.Combine(Dir, "welrovel_powerusers_admin.json"), $"[{Read("welrovel_poweruser_P1.json")}]");
+        File.WriteAllText(Path.Combine(Dir, "welrovel_produkty_poweruser.json"), Read("welrovel_produkty_all.json"));
+
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        builder.Services.AddSignalR().AddNewtonsoftJsonProtocol();
+        _app = builder.Build();
+        _app.MapGet("/api/download/downloadfile/{name}", (string name) =>
+        {
+            var path = Path.Combine(Dir, name[..name.LastIndexOf('_')]);
+            return File.Exists(path) ? Results.File(File.ReadAllBytes(path), "application/octet-stream") : Results.NotFound();
+        });
+        _app.MapHub<QueueHub>("/hub");
+        _app.StartAsync().GetAwaiter().GetResult();
+    }
+
+    public ServiceProvider Services(string root) => MauiProgram.AddPortalServices(new ServiceCollection(), new ConfigurationBuilder()
+        .AddInMemoryCollection(new Dictionary<string, string> { ["AppDataDirectory"] = root, ["HubUrl"] = Url + "/hub", ["DownloadsBaseAddress"] = Url })
+        .Build()).BuildServiceProvider();
+
+    /// <summary>What the hub client does after the hub's answer: store list, mode, time; then load the data.</summary>
+    public async Task<(ServiceProvider Sp, GlobalData Gd)> LoadAsync(AppUserMode mode, string root = null)
+    {
+        var sp = Services(root ?? Directory.CreateTempSubdirectory("portal-app").FullName);
+        string[] own = mode switch
+        {
+            AppUserMode.basic_user => ["welrovel_produkty_all.json", "welrovel_user_U1.json"],
+            AppUserMode.power_user => ["welrovel_produkty_all.json", "welrovel_poweruser_P1.json", "welrovel_company_C1.json"],
+            _ => ["welrovel_produkty_poweruser.json", "welrovel_powerusers_admin.json", "welrovel_users_admin.json"],
+        };
+        var sds = sp.GetRequiredService<SecureDataService>();
+        await sds.SaveFileListAsync(Common.Concat(own).ToDictionary(f => f, f => SecureDataService.ComputeMd5(File.ReadAllBytes(Path.Combine(Dir, f)))));
+        await sds.UpdateAppModeAsync(mode);
+        await sds.UpdateTimestampAsync(DateTime.UtcNow);
+        var gd = sp.GetRequiredService<GlobalData>();
+        var ret = await gd.InitializeAsync_GlobalData("company-info/").WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.Equal(ResultEnum__OK_Error.OK, ret.Result);
+        return (sp, gd);
+    }
+
+    public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+}
+
+public class QueueHub : Hub
+{
+    public object InvokeServerMethod(HubMethodType type, JToken data)
+    {
+        if (type is not (HubMethodType.FROM_CLIENT__FOR_HUB__Order or HubMethodType.FROM_CLIENT__FOR_HUB__Inquiry))
+            return new ReturnValue__OK_Error { Result = ResultEnum__OK_Error.ERROR, Message = "Instalace není aktivována." };
+        var message = data.ToObject<DATA_OBJEDNAVKAPOPTAVKA_SEND_State_GUIDs_Reference>();
+        BackEnd.Received.Enqueue(message);
+        return new ReturnValue_Property__OK_Error<RESULT_UNIVERSAL_GUID_JSON>
+        {
+            Result = ResultEnum__OK_Error.OK,
+            OkObject = new()
+            {
+                _GUID_ReferenceNumber = message._GUID_ReferenceNumber,
+                Status = Enum.TryParse<OrderStatus>(message.DATA.OBJEDNAVKAPOPTAVKA_poznamka, out var s) ? s : OrderStatus.HOTOVO,
+                DocumentNumber = "D-" + BackEnd.Received.Count,
+            },
+        };
+    }
+
+    public void ReceiveClientResponse(ClientMethodResponse response) { }
+}
