@@ -1,7 +1,7 @@
 namespace PRITENIX.DATA
 {
     /// <summary>Units of quantity: which units a product can be ordered in and how they convert.</summary>
-    public static class C
+    public static partial class C
     {
         /// <summary>The pack ("balení") as a unit.</summary>
         public const string Baleni = "bal";

@@ -998,15 +998,6 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
         return "Balení " + num + suffix;
     }
 
-    /// <summary>
-    /// Velikost balení, výchozí 1
-    /// </summary>
-    private static decimal GetPackSize(object? count)
-    {
-        // A non-numeric, zero or negative pack size is treated as 1.
-        if (!QtyHelpers.TryGetDecimal(count, out var n) || n <= 0m) return 1m;
-        return n;
-    }
 
     /// <summary>
     /// Rozdělení textu alternativních jednotek
@@ -1114,27 +1105,6 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
 
 
 
-    /// <summary>
-    /// This converts a base quantity into the selected unit. For "bal" it divides by the pack size,
-    /// so 50 base with pack 20 gives 2.5. Otherwise it multiplies by the factor from TryGetFactor.
-    /// With no pack size or no known factor, the quantity is returned unchanged.
-    /// </summary>
-    public static decimal QtyInSelectedEx(decimal qtyInBase, string baseUnit, string selected, decimal? packToBase)
-    {
-        // Both units are normalized before comparing. UnitsToBaseEx and BaseToUnitsEx compare the
-        // raw strings instead.
-        selected = PRITENIX.DATA.C.NormalizeUnit(selected);
-        baseUnit = PRITENIX.DATA.C.NormalizeUnit(baseUnit);
-
-        if (selected.Equals("bal", StringComparison.OrdinalIgnoreCase))
-        {
-            // Balení → 1 balení = packToBase bazového
-            if (!packToBase.HasValue || packToBase.Value <= 0) return qtyInBase; // fallback
-            return qtyInBase / packToBase.Value;
-        }
-        if (!PRITENIX.DATA.C.TryGetFactor(baseUnit, selected, out var factor)) return qtyInBase;
-        return qtyInBase * factor;
-    }
 
 
 
@@ -1168,50 +1138,9 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
 
     // --- pomocné převody ------------------------------------------------------
 
-    private static bool IsBaleni(string? u) =>
-        !string.IsNullOrWhiteSpace(u) && u.Equals("bal", StringComparison.OrdinalIgnoreCase);
 
-    // Velikost balení v základních jednotkách
-    private static decimal PackSizeBaseOf(ProductItem? p)
-    {
-        // už přijde normalizované z enrich; jen fallbacky
-        return p?.PackToBase is > 0m ? p.PackToBase.Value
-             : GetPackSize(p?.ZAKLADNICH_JEDNOTEK_v_JEDNOM_BALENI);
-    }
 
-    /// <summary>
-    /// This is the inverse of QtyInSelectedEx. For "bal" it multiplies by the pack size, treating a
-    /// non-positive pack as 1. Otherwise it divides by the same factor. A missing or non-positive
-    /// factor leaves the quantity unchanged.
-    /// </summary>
-    private static decimal UnitsToBaseEx(decimal qtySel, string baseUnit, string selected, decimal packToBase)
-    {
-        if (IsBaleni(selected))
-            return qtySel * (packToBase > 0 ? packToBase : 1m);
 
-        if (!PRITENIX.DATA.C.TryGetFactor(baseUnit, selected, out var factor) || factor <= 0)
-            return qtySel;
-
-        return qtySel / factor;
-    }
-
-    /// <summary>
-    /// This is the same direction as QtyInSelectedEx but takes a plain pack size. A non-positive
-    /// pack size or factor returns the quantity unchanged.
-    /// </summary>
-    private static decimal BaseToUnitsEx(decimal qtyBase, string baseUnit, string selected, decimal packToBase)
-    {
-        if (IsBaleni(selected))
-        {
-            if (packToBase <= 0) return qtyBase;
-            return qtyBase / packToBase; // počet balení (může být i zlomek)
-        }
-
-        if (!PRITENIX.DATA.C.TryGetFactor(baseUnit, selected, out var factor) || factor <= 0)
-            return qtyBase;
-
-        return qtyBase * factor; // ks→g/ml apod.
-    }
 
 
     /// <summary>
@@ -1242,64 +1171,8 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
         return a;
     }
 
-    /// <summary>
-    /// Shows at most three decimals and drops trailing zeros. For example, 2 gives "2", 2.5 gives
-    /// "2.5" and 2.3456 gives "2.346", using the current culture's separator.
-    /// </summary>
-    private static string Fmt3(decimal value)
-    {
-        if (decimal.Truncate(value) == value) return value.ToString("0", CultureInfo.CurrentCulture);
-        if (decimal.Truncate(value * 100m) == value * 100m) return value.ToString("0.##", CultureInfo.CurrentCulture);
-        return value.ToString("0.###", CultureInfo.CurrentCulture);
-    }
 
-    /// <summary>
-    /// POhlíží na množství v bazových jednotkách tak, že chce zjistit 
-    /// - "Poslední" vždy větší nebo stejné integerové číslo větší než stávající na vybrané jednotce
-    /// - pokud je vybraná jednotka "bal", tak se snaží o integerové číslo
-    /// - pokud je vybraná jednotka jiná než bal, takto se snaží o opků dané nastavení v MDB "ZAKLADNICH_JEDNOTEK_v_JEDNOM_BALENI"
-    /// </summary>
-    /// <param name="qtyBase"></param>
-    /// <param name="baseUnit"></param>
-    /// <param name="selected"></param>
-    /// <param name="packToBase"></param>
-    /// <returns></returns>
-    private static decimal NextValidIntegerSelectedQty(decimal qtyBase, string baseUnit, string selected, decimal packToBase)
-    {
-        // Cílíme VŽDY na "Poslední"
-        decimal candidate = Math.Ceiling(QtyInSelectedEx(qtyBase, baseUnit, selected, packToBase));
 
-        if (packToBase <= 0 || IsBaleni(selected)) return candidate;
-
-        int safeties = 0;
-        while (!IsMultipleOf(UnitsToBaseEx(candidate, baseUnit, selected, packToBase), packToBase))
-        {
-            candidate += 1;
-            // The loop is capped at 5000 steps. After that the candidate is returned even if it is
-            // not a pack multiple.
-            if (++safeties > 5000) break;
-        }
-
-        return candidate;
-    }
-
-    /// <summary>
-    /// Pomocná metoda volaná v "NextValidIntegerSelectedQty" - zjišťuje zdali je hodnota v násobku
-    /// </summary>
-    /// <param name="value"></param>
-    /// <param name="step"></param>
-    /// <returns></returns>
-    private static bool IsMultipleOf(decimal value, decimal step)
-    {
-        // The tolerance absorbs decimal residue after unit conversion on either side of a
-        // multiple. For example, 59.99999999 against step 20 leaves a remainder 1e-8 short of 20
-        // and counts as a multiple. A zero step accepts any value.
-        if (step == 0) return true;
-        const decimal EPS = 0.0000001m;
-        var rem = value % step;
-        if (rem == 0) return true;
-        return Math.Abs(rem) <= EPS || Math.Abs(rem - step) <= EPS;
-    }
 
 
 
