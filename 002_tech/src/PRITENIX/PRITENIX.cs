@@ -48,7 +48,7 @@ namespace PRITENIX
         public Dictionary<string, string> UrlParams { get; set; }
     }
 
-    public static class QtyHelpers
+    public static partial class QtyHelpers
     {
         /// <summary>Reads a number from a boxed numeric value or a string (invariant or current culture).</summary>
         public static bool TryGetDecimal(object value, out decimal result)

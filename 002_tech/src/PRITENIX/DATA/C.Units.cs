@@ -92,15 +92,15 @@ namespace PRITENIX.DATA
         /// <param name="selected"></param>
         /// <param name="packToBase"></param>
         /// <returns></returns>
-        public static decimal NextValidIntegerSelectedQty(decimal qtyBase, string baseUnit, string selected, decimal packToBase)
+        public static decimal NextValidIntegerSelectedQty(decimal currentInSelectedUnit, string baseUnit, string selectedUnit, decimal packSizeBase)
         {
             // Cílíme VŽDY na "Poslední"
-            decimal candidate = Math.Ceiling(QtyInSelectedEx(qtyBase, baseUnit, selected, packToBase));
+            decimal candidate = Math.Ceiling(QtyInSelectedEx(currentInSelectedUnit, baseUnit, selectedUnit, packSizeBase));
 
-            if (packToBase <= 0 || IsBaleni(selected)) return candidate;
+            if (packSizeBase <= 0 || IsBaleni(selectedUnit)) return candidate;
 
             int safeties = 0;
-            while (!IsMultipleOf(UnitsToBaseEx(candidate, baseUnit, selected, packToBase), packToBase))
+            while (!IsMultipleOf(UnitsToBaseEx(candidate, baseUnit, selectedUnit, packSizeBase), packSizeBase))
             {
                 candidate += 1;
                 // The loop is capped at 5000 steps. After that the candidate is returned even if it is

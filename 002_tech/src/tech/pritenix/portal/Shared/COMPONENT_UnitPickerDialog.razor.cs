@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using PRITENIX;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Popups;
 

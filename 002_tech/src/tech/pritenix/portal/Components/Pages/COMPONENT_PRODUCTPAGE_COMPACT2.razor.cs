@@ -17,8 +17,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
 using Syncfusion.Blazor.Notifications;
-using tech.pritenix.portal.Components.Directory;
-using PRITENIX.Output;
 using PRITENIX.Utils;
 using PRITENIX.ReturnValues;
 using System.Diagnostics;
@@ -515,7 +513,7 @@ namespace tech.pritenix.portal.Components.Pages {
             var product = context as ProductItem;
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, ScopeId);
-            builder.OpenComponent<COMPONENT_SFNUMERICBOX_OBJEDNAT>(2);
+            builder.OpenComponent<COMPONENT_SFNUMERICBOX_OBJEDNATv2>(2);
             builder.AddComponentParameter(3, "SelectedItem", product);
             builder.AddComponentParameter(4, "sCssClass", GetCssClassForRowSelected(product, _PageState?.SELECTED_ProductItem));
             builder.AddComponentParameter(5, "sId", "numericInput_" + product?.Katalog);

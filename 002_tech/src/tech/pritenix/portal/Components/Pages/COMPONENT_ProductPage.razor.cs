@@ -341,7 +341,7 @@ public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent where
         {
             var product = context as ProductItem;
             cell.OpenElement(0, "div");
-            cell.OpenComponent<COMPONENT_SFNUMERICBOX_OBJEDNAT>(1);
+            cell.OpenComponent<COMPONENT_SFNUMERICBOX_OBJEDNATv2>(1);
             cell.AddComponentParameter(2, "SelectedItem", product);
             // The selected row's box gets "highlighted-style". Other rows get their Poradi class.
             cell.AddComponentParameter(3, "sCssClass", GetCssClassForRowSelected(product, _PageState?.SELECTED_ProductItem));

@@ -188,7 +188,7 @@ public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsCompo
                 {
                     tooltipBuilder.AddMarkupContent(234, "<div class=\"p-2\" b-jowmkviyay>Etiketa</div>");
                 }));
-                builder.AddAttribute(235, "ChildContent", PdfIconContent(pdf));
+                builder.AddAttribute(235, "ChildContent", PdfButton(pdf));
                 builder.CloseComponent();
             }
 
@@ -198,8 +198,8 @@ public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsCompo
                 builder.AddComponentParameter(242, "Position", Syncfusion.Blazor.Popups.Position.BottomLeft);
                 builder.AddComponentParameter(243, "OpensOn", "Hover");
                 builder.AddComponentParameter(244, "CssClass", "image-tooltip");
-                builder.AddAttribute(245, "ContentTemplate", ImageTooltipContent(img));
-                builder.AddAttribute(251, "ChildContent", ImageIconContent(img));
+                builder.AddAttribute(245, "ContentTemplate", ImagePreview(img));
+                builder.AddAttribute(251, "ChildContent", ImageButton(img));
                 builder.CloseComponent();
             }
 
@@ -244,7 +244,7 @@ public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsCompo
         builder.AddAttribute(276, "EmptyRecordTemplate", OznaceniEmptyRecordTemplate);
         // infos is handed unchanged to each detail row, so nested content sees the flags of the
         // whole product, not of that row.
-        builder.AddAttribute(278, "DetailTemplate", (RenderFragment<object>)(oznaceni => OznaceniDetailContent(oznaceni, infos)));
+        builder.AddAttribute(278, "DetailTemplate", (RenderFragment<object>)(oznaceni => OznaceniDetail(oznaceni, RegulatoryTrigger, PouzitiGridContent(infos))));
         builder.CloseComponent();
 
         builder.OpenComponent<GridTextWrapSettings>(511);

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.WebUtilities;
+using PRITENIX;
 using PRITENIX.DATA;
 using PRITENIX.Paths;
 using PRITENIX.Service;
@@ -15,7 +16,6 @@ namespace tech.pritenix.portal.Components.Pages;
 
 public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsComponentWithUnitChange where TPageState : IPage_default_product_base
 {
-    private SfGrid<ProductItem> GRID_List;
 
     // 3A – barevně jen dvě polde: SVAH1/SVAH2
     private static string ChipVal3A(OznaceniItem it)

@@ -5,11 +5,11 @@ using System.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using PRITENIX;
 using PRITENIX.DATA;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Popups;
-using tech.pritenix.portal.Services;
 
 namespace tech.pritenix.portal.Components.Pages
 {

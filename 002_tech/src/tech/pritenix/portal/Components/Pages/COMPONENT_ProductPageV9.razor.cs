@@ -8,17 +8,9 @@ using Syncfusion.Blazor.Popups;
 using Syncfusion.Licensing;
 using tech.pritenix.portal.Components;
 using tech.pritenix.portal.Components.Pages;
-using tech.pritenix.portal.Models;
-using tech.pritenix.portal.Services;
-using tech.pritenix.portal.Services.Cesta;
-using tech.pritenix.portal.Services.Csv;
-using tech.pritenix.portal.Services.Download;
-using tech.pritenix.portal.Services.Filters;
-using tech.pritenix.portal.Services.Import;
-using tech.pritenix.portal.Services.Orders;
-using tech.pritenix.portal.Services.Poptavka;
 using PRITENIX;
 using PRITENIX.DATA;
+using ReturnValues = PRITENIX.ReturnValues;
 using System.Diagnostics;
 
 namespace tech.pritenix.portal.Components.Pages

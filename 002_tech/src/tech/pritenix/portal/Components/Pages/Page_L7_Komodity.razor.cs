@@ -17,14 +17,12 @@ using PRITENIX;
 using PRITENIX.DATA;
 using PRITENIX.Utils;
 using PRITENIX.Service;      // ToastService
-using portal.Classes;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Notifications;              // MessageSeverity, MessageVariant
 using Syncfusion.Blazor.Popups;
 using tech.pritenix.portal.Shared;
-using portal.Services;
 using ClipMode = Syncfusion.Blazor.Grids.ClipMode;
 using MessageSeverity = Syncfusion.Blazor.Notifications.MessageSeverity;
 using MessageVariant = Syncfusion.Blazor.Notifications.MessageVariant;
@@ -401,7 +399,7 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
             await InvokeAsync(StateHasChanged);
             return;
         }
-        else if ((e.PropertyName == nameof(GlobalData.HasAkcniCeny)) || (e.PropertyName == nameof(GlobalData.SELECTED_Jednotka)))
+        else if ((e.PropertyName == nameof(GlobalData.HasAkcniCeny)) || (e.PropertyName == "SELECTED_Jednotka"))
         {
             // The grid reference is null while the spinner is shown.
             if (GRID_List != null)

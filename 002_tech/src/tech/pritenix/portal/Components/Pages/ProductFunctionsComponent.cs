@@ -103,6 +103,9 @@ namespace tech.pritenix.portal.Components.Pages
         public static decimal BaseToUnitsEx(decimal qtyBase, string baseUnit, string selected, decimal packToBase)
             => C.BaseToUnitsEx(qtyBase, baseUnit, selected, packToBase);
 
+        public static decimal NextValidIntegerSelectedQty(decimal qtyBase, string baseUnit, string selected, decimal packToBase)
+            => C.NextValidIntegerSelectedQty(qtyBase, baseUnit, selected, packToBase);
+
         public static decimal PricePerSelectedEx(decimal priceBase, string baseUnit, string selectedUnit, decimal? packToBase)
             => C.PricePerSelectedEx(priceBase, baseUnit, selectedUnit, packToBase);
 

@@ -5,8 +5,6 @@ using PRITENIX.DATA;
 using Syncfusion.Blazor.Grids;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
-using tech.pritenix.portal.Data;
-using tech.pritenix.portal.Data.Products;
 using System.Text.Json;
 using System.Collections.Generic;
 using System.Threading;
@@ -15,7 +13,7 @@ namespace tech.pritenix.portal.Components.Pages
 {
     public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsComponentWithUnitChange where TPageState : IPage_default_product_base
     {
-        private async Task Product_OnSearch(CancellationToken ct, int runSeq)
+        private async Task ApplyFilterAsync(CancellationToken ct, int runSeq)
         {
             if (_PageState is null || _PageState.LIST_ProductItems is null) return;
 
