@@ -37,7 +37,7 @@
             if (html) editor.innerHTML = '';
             return '';
         }
-        return html;
+        return html.replace(/(<br\s*\/?>)+$/i, '');
     }
 
     function setEditorValue(editor, value) {
