@@ -22,12 +22,12 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         Assert.Contains(180.50m.ToString("N2"), page.Find("tr.e-row").TextContent);   // the customer's price
 
         page.Find("#numericInput_10001 input").Change("3");
-        Assert.Equal((3, 1), (fungicid.OBJEDNAVKAPOPTAVKA_Objednat, basket.OBJEDNAVKAPOPTAVKA_Count));
+        page.WaitForAssertion(() => Assert.Equal((3, 1), (fungicid.OBJEDNAVKAPOPTAVKA_Objednat, basket.OBJEDNAVKAPOPTAVKA_Count)), Wait);
 
         // l → bal (pack of 5 l): 3 l become one pack, stored as 5 l.
         page.Find("tr.e-row .unit-cell").Click();
         page.FindAll(".unit-btn").Single(b => b.TextContent.Contains("bal")).Click();
-        Assert.Equal(("bal", 5), (fungicid.SELECTED_Jednotka, fungicid.OBJEDNAVKAPOPTAVKA_Objednat));
+        page.WaitForAssertion(() => Assert.Equal(("bal", 5), (fungicid.SELECTED_Jednotka, fungicid.OBJEDNAVKAPOPTAVKA_Objednat)), Wait);
         page.WaitForAssertion(() => Assert.Contains(">bal<", page.Find("tr.e-row .unit-cell").InnerHtml), Wait);
 
         page.Find("td.e-detailrowcollapse").Click();
@@ -48,7 +48,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         var seeds = ctx.Open<Page_L6_Osiva>("osiva/");
         seeds.WaitForAssertion(() => Assert.Contains("Osivo B", seeds.Find("tr.e-row").TextContent), Wait);
         seeds.Find("#numericInput_80002 input").Change("4");
-        Assert.Equal(4, ctx.P("80002").OBJEDNAVKAPOPTAVKA_Objednat);
+        seeds.WaitForAssertion(() => Assert.Equal(4, ctx.P("80002").OBJEDNAVKAPOPTAVKA_Objednat), Wait);
 
         var bundles = ctx.Render<Page_L3_Balicky>();
         bundles.WaitForAssertion(() => Assert.Contains("Fungicid A", bundles.Find("tr.e-row").TextContent), Wait);   // named by its components
@@ -60,7 +60,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         commodities.Find("tr.e-row button.fix-icon").Click();                     // "offer a price" opens the price box
         commodities.WaitForAssertion(() => commodities.Find("tr.e-row .e-numeric:not(#numericInput_40003) input").Change("9"), Wait);
         commodities.Find("#numericInput_40003 input").Change("2");
-        Assert.Equal((9m, 2), (hnojivo.OBJEDNAVKAPOPTAVKA_nabizena_cena, hnojivo.OBJEDNAVKAPOPTAVKA_Nabidnout));
+        commodities.WaitForAssertion(() => Assert.Equal((9m, 2), (hnojivo.OBJEDNAVKAPOPTAVKA_nabizena_cena, hnojivo.OBJEDNAVKAPOPTAVKA_Nabidnout)), Wait);
     }
 
     [Fact]
