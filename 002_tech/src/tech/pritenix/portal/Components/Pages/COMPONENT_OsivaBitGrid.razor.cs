@@ -475,6 +475,9 @@ public partial class COMPONENT_OsivaBitGrid : ProductFunctionsComponentWithUnitC
         return list;
     }
 
+    // The unit cells call the base's OnUnitTriggerClick; this page's own dialog is the one it shows.
+    protected override void OpenUnitPicker(ProductItem p) => OpenUnitDialog(p);
+
     private void OpenUnitDialog(ProductItem p)
     {
         UnitDialogItem = p;

@@ -24,7 +24,7 @@ using PRITENIX.Paths;
 
 namespace tech.pritenix.portal.Components.Pages {
 
-    public class COMPONENT_ProductPageCompact2<TPageState> : ProductFunctionsComponent
+    public class COMPONENT_ProductPageCompact2<TPageState> : ProductFunctionsComponent, IDisposable
      where TPageState : IPage_default_product_base {
 
         /// <summary>

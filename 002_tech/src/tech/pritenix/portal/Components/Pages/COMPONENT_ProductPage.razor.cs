@@ -24,7 +24,7 @@ using System.Collections.Generic;
 
 namespace tech.pritenix.portal.Components.Pages;
 
-public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent where TPageState : IPage_default_product_base
+public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent, IDisposable where TPageState : IPage_default_product_base
 {
     [Parameter] public TPageState _PageState { get; set; }
 

@@ -35,7 +35,7 @@ using System.Runtime.InteropServices;
 
 namespace tech.pritenix.portal.Components.Pages;
 [Route("/komodity")]
-public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange
+public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange, IDisposable
 {
     #region servisy
 

@@ -17,7 +17,7 @@ namespace tech.pritenix.portal.Components.Pages;
 /// Razor markup.
 /// </summary>
 [Route("/novumczech")]
-public class Page_T12_WelrovelCZech : ProductFunctionsComponent
+public class Page_T12_WelrovelCZech : ProductFunctionsComponent, IDisposable
 {
     /// <summary>
     /// Set from GlobalData in OnInitializedAsync. Every read in the render goes through ?., so a
