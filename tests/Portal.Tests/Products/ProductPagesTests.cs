@@ -33,9 +33,27 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         page.Find("td.e-detailrowcollapse").Click();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("img[alt=PDF]")), Wait);
 
+        // The label: served encrypted (AES-256, key = SHA256 field) and zipped, opened from the temp folder.
+        var label = fungicid.pdf.Single();
+        (label.SHA256, label.MD5Content) = ServeEncrypted(Path.Combine(backEnd.Dir, "ETIKE_Stitek_01"), "%PDF-1.4 štítek"u8.ToArray());
+        page.Find("img[alt=PDF]").Click();
+        var opened = Path.Combine(ctx.Services.GetRequiredService<PRITENIX.Paths.IPathsService>().getTempDirectory(), "dokument.pdf");
+        page.WaitForAssertion(() => Assert.Equal("%PDF-1.4 štítek", File.ReadAllText(opened)), Wait);
+
         page.Find("input.e-textbox").Input("HNOJ 40003");   // every word, any case
         page.WaitForAssertion(() => Assert.Equal("Hnojivo C", page.Find("tr.e-row .cell-two-rows__primary").TextContent.Trim()), Wait);
         Assert.Single(page.FindAll("tr.e-row"));
+    }
+
+    private static (string KeyHex, string Md5) ServeEncrypted(string path, byte[] content)
+    {
+        var zip = new MemoryStream();
+        using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+        using (var entry = archive.CreateEntry("f").Open()) entry.Write(content);
+        using var aes = System.Security.Cryptography.Aes.Create();
+        byte[] data = [.. aes.IV, .. aes.EncryptCbc(zip.ToArray(), aes.IV)];
+        File.WriteAllBytes(path, data);
+        return (Convert.ToHexString(aes.Key), Convert.ToHexString(System.Security.Cryptography.MD5.HashData(data)).ToLowerInvariant());
     }
 
     [Fact]
