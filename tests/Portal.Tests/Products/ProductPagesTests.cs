@@ -57,7 +57,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     }
 
     [Fact]
-    public async Task SeedsBundlesAndCommodities()
+    public async Task SeedsBundlesCommoditiesAndCompanyCard()
     {
         await using var ctx = await PortalContext.LoadAsync(backEnd);
         var hnojivo = ctx.P("40003");
@@ -79,6 +79,9 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         commodities.WaitForAssertion(() => commodities.Find("tr.e-row .e-numeric:not(#numericInput_40003) input").Change("9"), Wait);
         commodities.Find("#numericInput_40003 input").Change("2");
         commodities.WaitForAssertion(() => Assert.Equal((9m, 2), (hnojivo.OBJEDNAVKAPOPTAVKA_nabizena_cena, hnojivo.OBJEDNAVKAPOPTAVKA_Nabidnout)), Wait);
+
+        ctx.Gd.appSettingsJSON.OUTPUT_MDB_WelrovelCZech_Firma = "Welrovel Czech s.r.o.";
+        Assert.Contains("Welrovel Czech s.r.o.", ctx.Render<Page_T12_WelrovelCZech>().Markup);
     }
 
     [Fact]
