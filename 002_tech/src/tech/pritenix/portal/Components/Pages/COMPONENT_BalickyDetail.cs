@@ -40,7 +40,7 @@ namespace tech.pritenix.portal.Components.Pages
                 builder.AddComponentParameter(6, "AllowMultiSorting", false);
                 builder.AddComponentParameter(7, "EnableVirtualization", true);
                 builder.AddComponentParameter(8, "AllowSelection", true);
-                builder.AddComponentParameter(9, "Height", 22d);
+                builder.AddComponentParameter(9, "RowHeight", 22d);
                 builder.AddComponentParameter(10, "CssClass", "compact-grid");
                 builder.AddComponentParameter(11, "Width", "100%");
                 builder.AddComponentParameter(12, "ChildContent", (RenderFragment)BuildCropGridContent);
@@ -90,7 +90,7 @@ namespace tech.pritenix.portal.Components.Pages
                 builder.AddComponentParameter(4, "AllowMultiSorting", true);
                 builder.AddComponentParameter(5, "EnableVirtualization", true);
                 builder.AddComponentParameter(6, "AllowSelection", false);
-                builder.AddComponentParameter(7, "Height", 22d);
+                builder.AddComponentParameter(7, "RowHeight", 22d);
                 builder.AddComponentParameter(8, "CssClass", "compact-grid");
                 builder.AddComponentParameter(9, "Width", "100%");
                 builder.AddComponentParameter(10, "ChildContent", (RenderFragment)BuildUsageGridContent);
