@@ -1,14 +1,18 @@
 using PRITENIX.DATA;
 using PRITENIX.HUB;
+using PRITENIX.MSIX;
 using PRITENIX.Paths;
 using PRITENIX.Service;
+using Syncfusion.Blazor;
+using tech.pritenix.portal.Components;
 
 namespace tech.pritenix.portal;
 
 /// <summary>
 /// The program's start (the MAUI app's MauiProgram, now a Blazor Server host): registers the
 /// services, gives the installation its id and creates the hub client, whose timer connects to
-/// the hub and loads the data.
+/// the hub and loads the data, and serves the components: the root document App with Routes in
+/// interactive server mode, without prerendering (the MAUI web view never prerendered).
 /// </summary>
 public static class MauiProgram
 {
@@ -16,7 +20,11 @@ public static class MauiProgram
     {
         var builder = WebApplication.CreateBuilder(args);
         AddPortalServices(builder.Services, builder.Configuration);
+        builder.Services.AddRazorComponents().AddInteractiveServerComponents();
         var app = builder.Build();
+        app.UseAntiforgery();
+        app.MapStaticAssets();
+        app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
         var hubClient = app.Services.GetRequiredService<SignalRService>();
         // Orders and inquiries queued before the last stop are sent again once connected.
         await hubClient.CheckForPendingOrdersAsync();
@@ -63,6 +71,12 @@ public static class MauiProgram
         services.AddSingleton(sp => SetInstallationId(ActivatorUtilities.CreateInstance<GlobalData>(sp), sp.GetRequiredService<SecureDataService>()));
         services.AddSingleton<StoreDataService>();
         services.AddSingleton(sp => ActivatorUtilities.CreateInstance<SignalRService>(sp, config["HubUrl"] ?? "http://127.0.0.1:5100/hub"));
+        services.AddSingleton<IMSIXService>(sp => new MSIXService(sp.GetRequiredService<GlobalData>()));
+        services.AddSingleton<IDeactivationService, DeactivationService>();
+        services.AddSingleton<ISyncfusionStringLocalizer, NullSyncfusionStringLocalizer>();
+        services.AddSingleton<BrowserSizeService>();
+        // Per browser connection: it opens the link in the user's browser.
+        services.AddScoped<ILinkOpener, LinkOpener>();
         return services;
     }
 

@@ -11,7 +11,7 @@ public class Routes : ComponentBase
         builder.OpenComponent<Router>(0);
         // Routable pages are discovered only in the assembly containing MauiProgram.
         builder.AddComponentParameter(1, "AppAssembly", typeof(MauiProgram).Assembly);
-        builder.AddAttribute(2, "Found", (RenderFragment<RouteData>)(routeData => found =>
+        builder.AddAttribute(2, "Found", (RenderFragment<Microsoft.AspNetCore.Components.RouteData>)(routeData => found =>
         {
             found.OpenComponent<RouteView>(3);
             found.AddComponentParameter(4, "RouteData", routeData);
