@@ -19,6 +19,8 @@ public static class MauiProgram
     public static async Task Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        // Serves the libraries' files (_content/…, _framework/…) when run from the build output in any environment.
+        builder.WebHost.UseStaticWebAssets();
         AddPortalServices(builder.Services, builder.Configuration);
         builder.Services.AddRazorComponents().AddInteractiveServerComponents();
         var app = builder.Build();

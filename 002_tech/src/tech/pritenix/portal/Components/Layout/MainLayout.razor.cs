@@ -112,9 +112,10 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
 
         if (firstRender)
         {
-            // The tree is built after the first render. Before that it is empty until a link
-            // change arrives.
+            // The tree is built after the first render and shown at once; the data may have
+            // loaded before this layout existed, so no later change need arrive.
             BuildMenuTrees();
+            StateHasChanged();
 
             _dotRef = DotNetObjectReference.Create<object>(this);
             try
