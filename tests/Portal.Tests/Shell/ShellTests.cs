@@ -53,9 +53,9 @@ public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetim
     private IRenderedComponent<MainLayout> Start<TPage>() where TPage : IComponent
     {
         var cut = Render<MainLayout>(p => p.Add(l => l.Body, (RenderFragment)(b => { b.OpenComponent<TPage>(0); b.CloseComponent(); })));
-        Services.GetRequiredService<SignalRService>(); // as Main: its timer connects and loads the data
-        cut.WaitForAssertion(() => Assert.Contains("Probíhá aktualizace dat", cut.Markup), Wait);
-        cut.WaitForAssertion(() => Assert.DoesNotContain("Probíhá", cut.Markup), Wait);
+        // The layout's logout service holds the hub client: its timer connects and loads the data;
+        // the busy dialog closes once they are loaded.
+        cut.WaitForAssertion(() => Assert.True(_gd.FULL_APP_READY_Keys_data && !cut.Markup.Contains("Probíhá")), Wait);
         return cut;
     }
 
