@@ -76,7 +76,7 @@ public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetim
         Click(cut, "Aktivovat");
         cut.WaitForAssertion(() => cut.Find(".code-input input").Input("ZZZZ"), Wait);
         Click(cut, "Spustit aktivaci");
-        cut.WaitForAssertion(() => Assert.Contains("Aktivace kódem selhala", cut.Markup), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("status-message error\">Aktivace kódem selhala", cut.Markup), Wait);
         Assert.Contains(_toasts, t => t.Contains("Neplatný aktivační kód."));
         Assert.Equal(AppUserMode.public_user, _gd.MOD_APLIKACE__AppUserMode);
 
@@ -117,5 +117,9 @@ public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetim
         Click(page, "Ano, deaktivovat");
         Unactivated();
         page.WaitForAssertion(() => Assert.Contains("Aplikace byla úspěšně deaktivována.", page.Markup), Wait);
+        // Opened after the data load: the start page sends the unactivated installation on.
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/");
+        Render<Page_00_Start>();
+        Assert.EndsWith("/activate/", Uri);
     }
 }

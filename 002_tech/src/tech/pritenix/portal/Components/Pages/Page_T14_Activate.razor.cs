@@ -223,17 +223,20 @@ namespace tech.pritenix.portal.Components.Pages
                         _globalData.NavigateToPage("company-info/");
                     });
                     message = "Aplikace byla úspěšně aktivována.";
+                    isError = false;
                     _toastService.ShowToast("Info", "Aplikace byla úspěšně aktivována.");
                 }
                 else
                 {
                     message = "Aktivace kódem selhala. Zkuste to prosím znovu.";
+                    isError = true;
                 }
             }
             catch (Exception ex)
             {
                 // Encoded because the exception text reaches the raw-markup message.
                 message = $"Nastala chyba při aktivaci kódem: {System.Net.WebUtility.HtmlEncode(ex.Message)}";
+                isError = true;
             }
 
             // Renders once after every outcome except the length-guard return, which only shows a
