@@ -190,10 +190,10 @@ public partial class HubStore
         }
     }
 
-    /// <summary>A power user or admin gets the chat threads he takes part in when he logs in.</summary>
+    /// <summary>An activated user gets the chat threads he takes part in when he logs in (admin: all).</summary>
     object Connect(Installation inst, Account? account, string connectionId, List<(string, ClientMethodRequest)> pushes)
     {
-        if (account?.Level >= ASINAccessLevel.power_user)
+        if (account != null)
             pushes.Add((connectionId, new ClientMethodRequest
             {
                 CorrelationId = Guid.NewGuid().ToString("N"),

@@ -222,8 +222,8 @@ public partial class Page_T15_Chat___Kopie : ComponentBase, IAsyncDisposable
     protected override void OnInitialized()
     {
         // Unique ME_ID and ME_NAME from GlobalData
-        ME_ID = _globalData?.ACTIVE_PowerUserItem?.POHODA_PowerUserID ?? Guid.NewGuid().ToString();
-        ME_NAME = _globalData?.ACTIVE_PowerUserItem?.Name ?? ME_ID;
+        ME_ID = _globalData?.ACTIVE_PowerUserItem?.POHODA_PowerUserID ?? _globalData?.ACTIVE_UserItem?.USER_KEY ?? Guid.NewGuid().ToString();
+        ME_NAME = _globalData?.ACTIVE_PowerUserItem?.Name ?? _globalData?.ACTIVE_CompanyItem?.Jmeno ?? ME_ID;
 
         _signalRService.IncomingChatMessage += OnIncomingFromHubAsync;
         _signalRService.IncomingChatThreads += OnIncomingThreadsFromHubAsync;

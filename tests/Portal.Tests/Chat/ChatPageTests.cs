@@ -1,0 +1,111 @@
+extern alias hub;
+using Bunit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using PRITENIX.DATA;
+using PRITENIX.HUB;
+using PRITENIX.ReturnValues;
+using Syncfusion.Blazor;
+using tech.pritenix.portal;
+using tech.pritenix.portal.Components.Pages;
+using Xunit;
+
+namespace Portal.Tests.Chat;
+
+/// <summary>
+/// The chat page (/novumczech-chat) of a customer's portal and a sales rep's portal (own services and data
+/// folder each), both talking to the back-end stand-in on a loopback port.
+/// </summary>
+public class ChatPageTests : IAsyncLifetime
+{
+    WebApplication _hub = null!;
+    readonly List<string> _dirs = new();
+
+    string Temp() { _dirs.Add(Directory.CreateTempSubdirectory("chattest").FullName); return _dirs[^1]; }
+
+    public async Task InitializeAsync()
+    {
+        _hub = hub::HubServer.HubServerApp.Build(["--urls", "http://127.0.0.1:0", "--data-dir", Temp()], _ => { });
+        await _hub.StartAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _hub.DisposeAsync();
+        foreach (var dir in _dirs) try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+
+    IServiceCollection Portal(IServiceCollection services, string dir) => MauiProgram.AddPortalServices(services,
+        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["HubUrl"] = _hub.Urls.First() + "/hub", ["DownloadsBaseAddress"] = _hub.Urls.First() + "/", ["AppDataDirectory"] = dir,
+        }).Build());
+
+    /// <summary>Connects the portal's hub client and, with a code, activates it and waits for its chat threads.</summary>
+    static async Task<SignalRService> Connect(IServiceProvider sp, string? code)
+    {
+        var hubClient = sp.GetRequiredService<SignalRService>();
+        await Until(() => sp.GetRequiredService<GlobalData>().MY_ConnectionID != null);
+        if (code != null) Assert.Equal(ResultEnum__OK_Error.OK, (await hubClient.ActivateClientAsync_ByCode(code)).Result);
+        await Until(() => hubClient.LastThreadsSnapshot != null);
+        return hubClient;
+    }
+
+    static async Task Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 300 && !condition(); i++) await Task.Delay(100);
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public async Task Customer_and_sales_rep_exchange_messages_through_the_page_and_keep_the_thread()
+    {
+        string repDir = Temp();
+        var rep = Portal(new ServiceCollection(), repDir).BuildServiceProvider();
+        var repHub = await Connect(rep, "OZ01");
+        var atRep = new List<ChatMessage_DTO>();
+        repHub.IncomingChatMessage += m => { lock (atRep) atRep.Add(m); return Task.CompletedTask; };
+
+        await using var ctx = new BunitContext();
+        Portal(ctx.Services, Temp());
+        if (!ctx.Services.Any(d => d.ServiceType == typeof(ISyncfusionStringLocalizer)))
+            ctx.Services.AddSingleton<ISyncfusionStringLocalizer, NullSyncfusionStringLocalizer>();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.JSInterop.SetupModule("/scripts/welrovelChat.js");
+        var footer = ctx.JSInterop.Setup<string>("sfBlazor.ChatUI.getFooterValue", _ => true);
+        await Connect(ctx.Services, "AGRO");
+        var thread = () => ctx.Services.GetRequiredService<GlobalData>().CHAT_State.Chats.Single(c => c.ThreadId == "zak-agro");
+
+        var page = ctx.Render<Page_T15_Chat___Kopie>();
+        page.WaitForAssertion(() => Assert.Contains("Pište mi sem", page.Markup));
+        void Type(string text)
+        {
+            footer.SetResult(text);
+            page.Find(".e-chat-textarea").Input(text);
+            page.Find(".e-chat-textarea").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            page.Find(".e-chat-send").Click();
+        }
+
+        Type("   ");
+        Type("Potřebuji 10 l Herbexu");
+        await Until(() => atRep.Count > 0 && thread().Messages.Last().Delivery == ChatDeliveryState.Sent);
+        var sent = atRep.Single();
+        Assert.Equal(("zak-agro", "U-AGRO", "Jan Novák", "Potřebuji 10 l Herbexu"), (sent.ThreadId, sent.SenderId, sent.SenderName, sent.Text));
+        Assert.Equal(2, thread().Messages.Count); // the greeting and the one message: nothing blank went out
+
+        await repHub.SendChatMessage(new ChatMessage_DTO { Id = "r1", ThreadId = "zak-agro", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Zítra expedujeme." });
+        page.WaitForAssertion(() => Assert.Contains("Zítra expedujeme.", page.Markup), TimeSpan.FromSeconds(10));
+
+        // A reload renders the page anew from the portal's state; a restarted portal gets the thread from the hub.
+        await ctx.DisposeComponentsAsync();
+        page = ctx.Render<Page_T15_Chat___Kopie>();
+        page.WaitForAssertion(() => Assert.Contains("Potřebuji 10 l Herbexu", page.Markup));
+        Assert.Contains("Zítra expedujeme.", page.Markup);
+        await rep.DisposeAsync();
+        await using var restarted = Portal(new ServiceCollection(), repDir).BuildServiceProvider();
+        var snapshot = (await Connect(restarted, null)).LastThreadsSnapshot!.Single(t => t.Id == "zak-agro");
+        Assert.Equal(["Dobrý den, jsem Váš obchodní zástupce. Pište mi sem.", "Potřebuji 10 l Herbexu", "Zítra expedujeme."], snapshot.Messages.Select(m => m.Text));
+    }
+}
