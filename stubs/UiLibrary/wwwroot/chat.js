@@ -84,13 +84,20 @@
         setTimeout(go, 250);
     }
 
+    // Enter sends (the component's keydown handler): the editor must not take it as a new line too.
+    function enterSends(e) {
+        if (e.key === 'Enter' && !e.shiftKey) e.preventDefault();
+    }
+
     function bindEditor(inst) {
         inst.editor = document.getElementById(inst.textAreaID);
         if (inst.editor) inst.editor.addEventListener('paste', pastePlainText);
+        if (inst.editor) inst.editor.addEventListener('keydown', enterSends);
     }
 
     function unbindEditor(inst) {
         if (inst.editor) inst.editor.removeEventListener('paste', pastePlainText);
+        if (inst.editor) inst.editor.removeEventListener('keydown', enterSends);
         inst.editor = null;
     }
 
