@@ -242,10 +242,11 @@ public partial class Page_T15_Chat___Kopie : ComponentBase, IAsyncDisposable
         // disposed.
         try { _cts.Cancel(); } catch { }
         _cts.Dispose();
-        if (_js is not null) await _js.DisposeAsync();
         // Unsubscribing keeps the singleton service from calling into a disposed component.
         _signalRService.IncomingChatMessage -= OnIncomingFromHubAsync;
         _signalRService.IncomingChatThreads -= OnIncomingThreadsFromHubAsync;
+        // After a reload the circuit is already gone, and the module can't be released any more.
+        try { if (_js is not null) await _js.DisposeAsync(); } catch (JSDisconnectedException) { }
     }
 
     /// <summary>
