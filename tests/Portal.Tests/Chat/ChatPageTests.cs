@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
-using Syncfusion.Blazor;
 using tech.pritenix.portal;
 using tech.pritenix.portal.Components.Pages;
 using Xunit;
@@ -70,8 +69,6 @@ public class ChatPageTests : IAsyncLifetime
 
         await using var ctx = new BunitContext();
         Portal(ctx.Services, Temp());
-        if (!ctx.Services.Any(d => d.ServiceType == typeof(ISyncfusionStringLocalizer)))
-            ctx.Services.AddSingleton<ISyncfusionStringLocalizer, NullSyncfusionStringLocalizer>();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.JSInterop.SetupModule("/scripts/welrovelChat.js");
         var footer = ctx.JSInterop.Setup<string>("sfBlazor.ChatUI.getFooterValue", _ => true);
