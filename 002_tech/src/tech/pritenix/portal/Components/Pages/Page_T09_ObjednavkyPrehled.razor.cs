@@ -11,12 +11,10 @@ using System.Timers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using PRITENIX;
-using PRITENIX.CssStyles;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
 using PRITENIX.Service;
-using PRITENIX.SMART;
 using Sentry;
 using Syncfusion.Blazor.DataForm;
 using Syncfusion.Blazor.Grids;
@@ -27,10 +25,11 @@ using Syncfusion.Blazor.Spinner;
 using static Syncfusion.Blazor.Grids.SfGrid<PRITENIX.DATA.ObjednavkaItem>;
 using static System.Net.Mime.MediaTypeNames;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using WT = PRITENIX.WT;
 
 namespace tech.pritenix.portal.Components.Pages
 {
+    using ReturnValues = PRITENIX.ReturnValues;
+
     public partial class Page_T09_ObjednavkyPrehled : ProductFunctionsComponent_v2, IDisposable
 	{
 		protected override async Task OnInitializedAsync()
@@ -353,7 +352,7 @@ namespace tech.pritenix.portal.Components.Pages
 		/// OBJEDNAVKA_id, the flag and both comments, and the awaits below leave room for the
 		/// dialog to be reopened.
 		/// </summary>
-		private async void ODESLAT_OBJEDNAVKA_LOGISTIK_VYJADRENI()
+		private async Task ODESLAT_OBJEDNAVKA_LOGISTIK_VYJADRENI()
 		{
 			// --- 1️⃣ Uložení aktuálního vyjádření ---
 			var sLOCAL_LOGISTIKVyjadreni = LOGISTIKComment;
@@ -447,7 +446,7 @@ namespace tech.pritenix.portal.Components.Pages
 		/// send. The order is not saved locally first here; the decision goes straight to the
 		/// server.
 		/// </summary>
-		private async void ODESLAT_OBJEDNAVKA_OZ_VYJADRENI()
+		private async Task ODESLAT_OBJEDNAVKA_OZ_VYJADRENI()
 		{
 			// --- 1️⃣ Získání parametrů z lokálních proměnných ---
 			var sLOCAL_OZVyjadreni = OZComment;

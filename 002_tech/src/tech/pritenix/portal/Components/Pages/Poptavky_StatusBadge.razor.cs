@@ -62,6 +62,7 @@ namespace tech.pritenix.portal.Components.Pages
                         }
                         return ("state-bezvyjadreni", "far fa-hourglass-half", "Bez vyjádření");
                     case StavPoptavky_GLOBAL.OZ_Odmitnuta:
+                    case StavPoptavky_GLOBAL.OZ_odmitnuta:
                         return ("state-odmitnuto", "far fa-times-circle", "Odmítnuto");
                     case StavPoptavky_GLOBAL.ZAK_ceka_na_rozhodnuti:
                         // Mode alone decides here; IsOZ is not consulted.
@@ -71,8 +72,10 @@ namespace tech.pritenix.portal.Components.Pages
                         }
                         return ("state-bezvyjadreni", "far fa-hourglass-half", "Bez vyjádření");
                     case StavPoptavky_GLOBAL.ZAK_Objednano:
+                    case StavPoptavky_GLOBAL.ZAK_prijata:
                         return ("state-objednano", "far fa-check-circle", "Objednáno");
                     case StavPoptavky_GLOBAL.ZAK_Odmitnuto:
+                    case StavPoptavky_GLOBAL.ZAK_zrusena:
                         return ("state-odmitnuto", "far fa-times-circle", "Odmítnuto");
                     // Any unlisted enum value falls back to the unknown badge instead of throwing.
                     default:

@@ -11,12 +11,10 @@ using System;
 using System.Collections.Generic;
 using System.Net.WebSockets;
 using System.Threading.Tasks;
-using static tech.pritenix.portal.Components.Pages.Page_T11_NabidkyPrehled;
 
 
 namespace tech.pritenix.portal.Components.Pages
 {
-    [Route("/objednavky")]
     public partial class Page_T09_ObjednavkyPrehled : ProductFunctionsComponent_v2, IDisposable
     {
         [Inject] private PRITENIX.DATA.StoreDataService _storeDataService { get; set; } = null!;

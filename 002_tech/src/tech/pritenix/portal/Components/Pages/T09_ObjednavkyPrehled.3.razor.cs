@@ -9,6 +9,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Popups;
+using PRITENIX.DATA;
+using tech.pritenix.portal.Components.Layout;
 
 namespace tech.pritenix.portal.Components.Pages
 {

@@ -7,7 +7,6 @@ using Syncfusion.Blazor.Data;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Popups;
-using static tech.pritenix.portal.Components.Pages.@General._2025._05._03_zakázky_úpr_úvod;
 using PRITENIX.ENUM;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.CompilerServices;
@@ -17,13 +16,10 @@ using Microsoft.AspNetCore.Components.Web;
 using Syncfusion.Blazor.Buttons;
 using System.Net.Mail;
 using PRITENIX.DATA;
-using tech.pritenix.portal.Components.Pages.@General._2025._05._05_čtečka_QR.Booking;
-using tech.pritenix.library.Contracts.DTO;
-using tech.pritenix.library.LogicLayer;
+using tech.pritenix.portal.Components.Layout;
 
 namespace tech.pritenix.portal.Components.Pages
 {
-    [Route("/objednavky")]
     public partial class Page_T09_ObjednavkyPrehled : ProductFunctionsComponent_v2, IDisposable
     {
                 /// <summary>

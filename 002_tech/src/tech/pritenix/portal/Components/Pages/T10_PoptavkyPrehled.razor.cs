@@ -17,6 +17,7 @@ using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Navigations;
 using Syncfusion.Blazor.Popups;
+using tech.pritenix.portal.Components.Layout;
 
 using MouseEventArgs = Microsoft.AspNetCore.Components.Web.MouseEventArgs;
 using TooltipPosition = Syncfusion.Blazor.Popups.Position;
@@ -1493,11 +1494,11 @@ namespace tech.pritenix.portal.Components.Pages
                 nalezenaPoptavka.OZ_VyjadreniInterniText = OZCommentInternal;
                 nalezenaPoptavka.OZ_DatumVyjadreni = DateTime.Now;
 
-                // Approval moves the inquiry to OZ_schvalena_ceka_na_odsouhlaseni, which is the
+                // Approval moves the inquiry to ZAK_ceka_na_rozhodnuti, which is the
                 // state the customer then acts on. Rejection ends it as OZ_odmitnuta. The OZ and
                 // customer sub-states are set to match, so all three fields always agree after a
                 // successful call.
-                nalezenaPoptavka.StavPoptavky_GLOBAL = bPOPTAVKA_OZ_SCHVALENA ? StavPoptavky_GLOBAL.OZ_schvalena_ceka_na_odsouhlaseni : StavPoptavky_GLOBAL.OZ_odmitnuta;
+                nalezenaPoptavka.StavPoptavky_GLOBAL = bPOPTAVKA_OZ_SCHVALENA ? StavPoptavky_GLOBAL.ZAK_ceka_na_rozhodnuti : StavPoptavky_GLOBAL.OZ_odmitnuta;
 
                 nalezenaPoptavka.OZ_StavVyjadreni = bPOPTAVKA_OZ_SCHVALENA ? OZ_Stav.schvaleno : OZ_Stav.odmitnuto;
                 nalezenaPoptavka.USER_StavVyjadreni = bPOPTAVKA_OZ_SCHVALENA ? Customer_Stav.posledni_stav_byla_schvalena : Customer_Stav.posledni_stav_byla_odmitnuta;
