@@ -1,7 +1,6 @@
 using PRITENIX;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
-using PRITENIX.Quotes;
 using PRITENIX.ReturnValues;
 using PRITENIX.Service;
 using Syncfusion.Blazor.Grids;

@@ -10,23 +10,21 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.JSInterop;
 
 using PRITENIX;
-using PRITENIX.BITMAP;
 using PRITENIX.DATA;
-using PRITENIX.Filters;
 using PRITENIX.HUB;
-using PRITENIX.IO;
 
 using Sentry;
 
 using static PRITENIX.ENUM.FILTER;
 
-using static PRITENIX.Filters.FilterHelper;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using System.Text.Json;
 
 namespace tech.pritenix.portal.Components.Pages;
+
+using ReturnValues = PRITENIX.ReturnValues;
 
 public partial class Page_T07_SouhrnObjednavkyPoptavkyNabidky : ProductFunctionsComponentWithUnitChange
 {

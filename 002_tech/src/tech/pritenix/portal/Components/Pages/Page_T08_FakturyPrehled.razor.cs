@@ -31,7 +31,7 @@ using TextAlign = Syncfusion.Blazor.Grids.TextAlign;
 namespace tech.pritenix.portal.Components.Pages
 {
     [Route("/faktury")]
-    public class Page_T08_FakturyPrehled : ProductFunctionsComponent
+    public class Page_T08_FakturyPrehled : ProductFunctionsComponent, IDisposable
     {
         [Inject] private IJSRuntime JS { get; set; } = default!;
         [Inject] private ToastService _toastService { get; set; } = default!;

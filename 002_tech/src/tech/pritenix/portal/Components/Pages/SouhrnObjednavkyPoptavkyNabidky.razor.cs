@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using PRITENIX.DATA;
-using welrovel.portal.DATA;
-using welrovel.portal.Models;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using System;
@@ -9,7 +7,6 @@ using System.Threading.Tasks;
 
 namespace tech.pritenix.portal.Components.Pages
 {
-    [Microsoft.AspNetCore.Components.Route("/objednavka")]
     public partial class Page_T07_SouhrnObjednavkyPoptavkyNabidky : ProductFunctionsComponentWithUnitChange
     {
         /// <summary>

@@ -5,14 +5,8 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Primitives;
 
-using PRITENIX.Annotations;
-using PRITENIX.Extensions;
 using PRITENIX.HUB;
-using PRITENIX.IO;
 using PRITENIX.ReturnValues;
-using PRITENIX.Services;
-
-using PritenixDataLib;
 
 using Sentry;
 
@@ -21,8 +15,6 @@ using System.Linq;
 using System.Net.Mail;
 using System.Threading.Tasks;
 
-using tech.pritenix.portal.Components.CommonComponents;
-using tech.pritenix.portal.Model;
 
 namespace tech.pritenix.portal.Components.Pages
 {
@@ -34,7 +26,7 @@ namespace tech.pritenix.portal.Components.Pages
         /// payload cannot be built or has no items. Only the build and save failures show a toast
         /// and go to Sentry, so the caller must show the empty-items message.
         /// </summary>
-        protected async Task<ReturnValue__OK_Error> DoSendPoptavkaAsync(UserContactModel usercontact)
+        protected async Task<ReturnValue__OK_Error> SendInquiry(UserContactModel usercontact = null)
         {
             ReturnValue_Property__OK_Error<OBJEDNAVKAPOPTAVKA_SEND_State> jsonContent = _globalData.GetActualOrderJSON_TOSEND();
             // A null payload counts as a failure even when Result reports OK.
@@ -83,7 +75,7 @@ namespace tech.pritenix.portal.Components.Pages
         /// Same flow as the inquiry send, but the state goes into the payload builder and no
         /// contact data is added.
         /// </summary>
-        protected async Task<ReturnValue__OK_Error> DoSendObjednavkaAsync(PRITENIX.HUB.OrderStatus state)
+        protected async Task<ReturnValue__OK_Error> SendOrder(PRITENIX.HUB.OrderStatus state)
         {
             ReturnValue_Property__OK_Error<OBJEDNAVKAPOPTAVKA_SEND_State> stateContent = _globalData.GetActualOrderJSON_TOSEND(state);
             if (stateContent.Result == ResultEnum__OK_Error.ERROR || stateContent.OkObject == null)
