@@ -1,0 +1,92 @@
+using System.Collections.Concurrent;
+using Bunit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using PRITENIX.DATA;
+using PRITENIX.HUB;
+using PRITENIX.ReturnValues;
+using PRITENIX.Service;
+using tech.pritenix.portal;
+using Xunit;
+
+namespace Portal.Tests.Orders;
+
+/// <summary>
+/// The portal's services in a bunit context (through MauiProgram.AddPortalServices), loaded with the test
+/// back-end's data for one user mode; toasts are collected. Staff decisions go to <see cref="DecisionHub"/>.
+/// </summary>
+public sealed class OrdersPortal : BunitContext
+{
+    public List<string> Toasts { get; } = new();
+    public GlobalData Gd => Services.GetRequiredService<GlobalData>();
+
+    public static async Task<OrdersPortal> StartAsync(BackEnd backEnd, AppUserMode mode, bool decisionsHub = false)
+    {
+        var ctx = new OrdersPortal();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        MauiProgram.AddPortalServices(ctx.Services, new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["AppDataDirectory"] = Directory.CreateTempSubdirectory("portal-orders").FullName,
+            ["HubUrl"] = (decisionsHub ? DecisionHub.Url : backEnd.Url) + "/hub",
+            ["DownloadsBaseAddress"] = backEnd.Url,
+        }).Build());
+        ctx.Services.GetRequiredService<ToastService>().OnShow += (t, m) => ctx.Toasts.Add(t + ": " + m);
+        string[] own = mode == AppUserMode.basic_user ? ["welrovel_produkty_all.json", "welrovel_user_U1.json"]
+            : ["welrovel_produkty_all.json", "welrovel_poweruser_P1.json", "welrovel_company_C1.json"];
+        var sds = ctx.Services.GetRequiredService<SecureDataService>();
+        await sds.SaveFileListAsync(BackEnd.Common.Concat(own).ToDictionary(f => f, f => SecureDataService.ComputeMd5(File.ReadAllBytes(Path.Combine(backEnd.Dir, f)))));
+        await sds.UpdateAppModeAsync(mode);
+        await sds.UpdateTimestampAsync(DateTime.UtcNow);
+        Assert.Equal(ResultEnum__OK_Error.OK, (await ctx.Gd.InitializeAsync_GlobalData("company-info/")).Result);
+        if (decisionsHub)
+        {
+            ctx.Services.GetRequiredService<SignalRService>();
+            for (var i = 0; i < 100 && !ctx.Gd.IsConnectedToHub; i++) await Task.Delay(100);
+        }
+        return ctx;
+    }
+
+    /// <summary>Clicks the button with this text once it is shown.</summary>
+    public static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        AngleSharp.Dom.IElement button = null;
+        cut.WaitForState(() => (button = cut.FindAll("button").FirstOrDefault(b => b.TextContent.Trim() == text)) != null);
+        button.Click();
+    }
+}
+
+/// <summary>Test hub that accepts every message and keeps the staff decisions it got.</summary>
+public class DecisionHub : Hub
+{
+    public static readonly ConcurrentQueue<(HubMethodType Type, JToken Data)> Received = new();
+    private static WebApplication _app;
+
+    public static string Url
+    {
+        get
+        {
+            if (_app == null)
+            {
+                var builder = WebApplication.CreateSlimBuilder();
+                builder.WebHost.UseUrls("http://127.0.0.1:0");
+                builder.Services.AddSignalR().AddNewtonsoftJsonProtocol();
+                _app = builder.Build();
+                _app.MapHub<DecisionHub>("/hub");
+                _app.StartAsync().GetAwaiter().GetResult();
+            }
+            return _app.Urls.First();
+        }
+    }
+
+    public object InvokeServerMethod(HubMethodType type, JToken data)
+    {
+        Received.Enqueue((type, data));
+        return new { Result = ResultEnum__OK_Error.OK, OkObject = new JObject() };
+    }
+
+    public void ReceiveClientResponse(ClientMethodResponse response) { }
+}
