@@ -222,8 +222,8 @@ public partial class Page_T15_Chat___Kopie : ComponentBase, IAsyncDisposable
     protected override void OnInitialized()
     {
         // Unique ME_ID and ME_NAME from GlobalData
-        ME_ID = _globalData?.ACTIVE_PowerUserItem?.POHODA_PowerUserID ?? Guid.NewGuid().ToString();
-        ME_NAME = _globalData?.ACTIVE_PowerUserItem?.Name ?? ME_ID;
+        ME_ID = _globalData?.ACTIVE_PowerUserItem?.POHODA_PowerUserID ?? _globalData?.ACTIVE_UserItem?.USER_KEY ?? Guid.NewGuid().ToString();
+        ME_NAME = _globalData?.ACTIVE_PowerUserItem?.Name ?? _globalData?.ACTIVE_CompanyItem?.Jmeno ?? ME_ID;
 
         _signalRService.IncomingChatMessage += OnIncomingFromHubAsync;
         _signalRService.IncomingChatThreads += OnIncomingThreadsFromHubAsync;
@@ -242,10 +242,11 @@ public partial class Page_T15_Chat___Kopie : ComponentBase, IAsyncDisposable
         // disposed.
         try { _cts.Cancel(); } catch { }
         _cts.Dispose();
-        if (_js is not null) await _js.DisposeAsync();
         // Unsubscribing keeps the singleton service from calling into a disposed component.
         _signalRService.IncomingChatMessage -= OnIncomingFromHubAsync;
         _signalRService.IncomingChatThreads -= OnIncomingThreadsFromHubAsync;
+        // After a reload the circuit is already gone, and the module can't be released any more.
+        try { if (_js is not null) await _js.DisposeAsync(); } catch (JSDisconnectedException) { }
     }
 
     /// <summary>
