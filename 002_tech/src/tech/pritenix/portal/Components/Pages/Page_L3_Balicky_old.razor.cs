@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using CenaProduktuHlavicky = PRITENIX.DATA.CenaProduktuHlavicky;
 using PRITENIX.DATA;
 using System.Collections.ObjectModel;
 using System.Text.Json;
@@ -25,7 +24,7 @@ using PRITENIX.DATA;
 
 namespace tech.pritenix.portal.Components.Pages
 {
-    public partial class Page_L3_Balicky_old : ProductFunctionsComponent
+    public partial class Page_L3_Balicky_old : ProductFunctionsComponent, IDisposable
     {
 
 
@@ -95,8 +94,8 @@ namespace tech.pritenix.portal.Components.Pages
             // Only these three properties cause a re-render. Other global data changes are ignored
             // here.
             if (e.PropertyName == nameof(GlobalData.IsConnectedToHub) ||
-                e.PropertyName == nameof(GlobalData.SELECTED_ProductItem) ||
-                e.PropertyName == nameof(GlobalData.SELECTED_KomponentaItem))
+                e.PropertyName == nameof(IPage_Balicky_State.SELECTED_ProductItem) ||
+                e.PropertyName == nameof(IPage_Balicky_State.SELECTED_KomponentaItem))
             {
                 // InvokeAsync moves the re-render onto the renderer's context, because
                 // PropertyChanged may fire from another thread.
