@@ -18,6 +18,8 @@ public static class MauiProgram
 {
     public static async Task Main(string[] args)
     {
+        // The MAUI app ran in its Czech users' system culture (prices in Kč, "1 234,50"); a server's may be invariant.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new("cs-CZ");
         var builder = WebApplication.CreateBuilder(args);
         // Serves the libraries' files (_content/…, _framework/…) when run from the build output in any environment.
         builder.WebHost.UseStaticWebAssets();
