@@ -24,7 +24,7 @@ namespace Portal.Tests;
 public sealed class BackEnd : IDisposable
 {
     public static readonly ConcurrentQueue<DATA_OBJEDNAVKAPOPTAVKA_SEND_State_GUIDs_Reference> Received = new();
-    public static readonly string[] Common = ["welrovel_appsettings_all.json", "welrovel_oznaceni_all.json", "welrovel_pouziti_all.json",
+    private static readonly string[] Common = ["welrovel_appsettings_all.json", "welrovel_oznaceni_all.json", "welrovel_pouziti_all.json",
         "welrovel_ucinnelatky_all.json", "welrovel_drzitelpovoleni_all.json", "welrovel_vyrobce_all.json", "welrovel_rozhodnuti_all.json",
         "welrovel_forma_all.json", "welrovel_biologickefunkce_all.json"];
 
@@ -55,14 +55,22 @@ public sealed class BackEnd : IDisposable
         _app.StartAsync().GetAwaiter().GetResult();
     }
 
-    public ServiceProvider Services(string root) => MauiProgram.AddPortalServices(new ServiceCollection(), new ConfigurationBuilder()
-        .AddInMemoryCollection(new Dictionary<string, string> { ["AppDataDirectory"] = root, ["HubUrl"] = Url + "/hub", ["DownloadsBaseAddress"] = Url })
-        .Build()).BuildServiceProvider();
+    /// <summary>The portal's settings: data folder, this back-end's downloads and its hub (or another's).</summary>
+    public IConfiguration Settings(string root, string hubUrl = null) => new ConfigurationBuilder()
+        .AddInMemoryCollection(new Dictionary<string, string> { ["AppDataDirectory"] = root, ["HubUrl"] = (hubUrl ?? Url) + "/hub", ["DownloadsBaseAddress"] = Url })
+        .Build();
 
-    /// <summary>What the hub client does after the hub's answer: store list, mode, time; then load the data.</summary>
+    public ServiceProvider Services(string root) => MauiProgram.AddPortalServices(new ServiceCollection(), Settings(root)).BuildServiceProvider();
+
     public async Task<(ServiceProvider Sp, GlobalData Gd)> LoadAsync(AppUserMode mode, string root = null)
     {
         var sp = Services(root ?? Directory.CreateTempSubdirectory("portal-app").FullName);
+        return (sp, await LoadAsync(sp, mode));
+    }
+
+    /// <summary>What the hub client does after the hub's answer: store list, mode, time; then load the data.</summary>
+    public async Task<GlobalData> LoadAsync(IServiceProvider sp, AppUserMode mode)
+    {
         string[] own = mode switch
         {
             AppUserMode.basic_user => ["welrovel_produkty_all.json", "welrovel_user_U1.json"],
@@ -76,7 +84,7 @@ public sealed class BackEnd : IDisposable
         var gd = sp.GetRequiredService<GlobalData>();
         var ret = await gd.InitializeAsync_GlobalData("company-info/").WaitAsync(TimeSpan.FromSeconds(60));
         Assert.Equal(ResultEnum__OK_Error.OK, ret.Result);
-        return (sp, gd);
+        return gd;
     }
 
     public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();

@@ -17,7 +17,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task CustomerSendsBasketAsOrderThenAsInquiry()
     {
-        await using var p = await OrdersPortal.StartAsync(backEnd, AppUserMode.basic_user);
+        await using var p = await PortalContext.StartAsync(backEnd, AppUserMode.basic_user);
         var state = p.Services.GetRequiredService<IPage_ObjednavkaPoptavkaNabidka_State>();
         var product = p.Gd.Products.Single(x => x.Katalog == "10001");
         var nav = p.Services.GetRequiredService<NavigationManager>();
@@ -29,8 +29,8 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
             state.OBJEDNAVKAPOPTAVKA_USER_poznamka = button;
             var cut = p.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
             cut.WaitForAssertion(() => Assert.Contains("10001", cut.Markup));
-            OrdersPortal.Click(cut, button);
-            OrdersPortal.Click(cut, "Ano");
+            PortalContext.Click(cut, button);
+            PortalContext.Click(cut, "Ano");
 
             cut.WaitForAssertion(() => Assert.EndsWith(page, nav.Uri));
             Assert.Equal((0, 0), (product.OBJEDNAVKAPOPTAVKA_Objednat, state.OBJEDNAVKAPOPTAVKA_List.Count));
@@ -47,11 +47,11 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task SendingAnEmptyBasketGivesTheCodesAnswer()
     {
-        await using var p = await OrdersPortal.StartAsync(backEnd, AppUserMode.power_user);
+        await using var p = await PortalContext.StartAsync(backEnd, AppUserMode.power_user);
         var cut = p.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
-        OrdersPortal.Click(cut, "REALIZOVAT");
-        OrdersPortal.Click(cut, "Ano");
-        OrdersPortal.Click(cut, "Odeslat");
+        PortalContext.Click(cut, "REALIZOVAT");
+        PortalContext.Click(cut, "Ano");
+        PortalContext.Click(cut, "Odeslat");
         cut.WaitForAssertion(() => Assert.Contains("CHYBA: Nepovedlo se odeslat objednávku", p.Toasts));
         Assert.Empty(await p.Services.GetRequiredService<StoreDataService>().LoadAsync<OBJEDNAVKAPOPTAVKA_SEND_State>(STOREDATA_DATATYPE.Orders) ?? []);
     }
@@ -59,12 +59,12 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task SalesRepApprovesOrderAndRejectsInquiryWithComment()
     {
-        await using var p = await OrdersPortal.StartAsync(backEnd, AppUserMode.power_user, decisionsHub: true);
+        await using var p = await PortalContext.StartAsync(backEnd, AppUserMode.power_user, decisionsHub: true);
         var orders = p.Render<Page_T09_ObjednavkyPrehled>();
         orders.WaitForElement("#btn_oz_ok_7").Click();
-        OrdersPortal.Click(orders, "Ano");
+        PortalContext.Click(orders, "Ano");
         orders.WaitForElement("textarea").Input("Dodáme do týdne.");
-        OrdersPortal.Click(orders, "Odeslat");
+        PortalContext.Click(orders, "Odeslat");
         var order = p.Gd.ACTIVE_CompanyItem.Objednavky.Single();
         orders.WaitForAssertion(() => Assert.Equal(StavObjednavky_GLOBAL.objednavka_potvrzena_poptavkujicim, order.StavObjednavky_GLOBAL));
         Assert.Equal("Dodáme do týdne.", order.OZ_VyjadreniText);
@@ -72,7 +72,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         var inquiries = p.Render<Page_T10_PoptavkyPrehled>();
         inquiries.WaitForElement("#btn_oz_odmitnout_8").Click();
         inquiries.WaitForElement("textarea").Input("Cena neodpovídá.");
-        OrdersPortal.Click(inquiries, "Odeslat");
+        PortalContext.Click(inquiries, "Odeslat");
         var inquiry = p.Gd.ACTIVE_CompanyItem.Poptavky.Single();
         inquiries.WaitForAssertion(() => Assert.Equal(StavPoptavky_GLOBAL.OZ_odmitnuta, inquiry.StavPoptavky_GLOBAL));
         Assert.Contains("Odmítnuto", inquiries.Find(".welrovel-badge").TextContent);
@@ -87,7 +87,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task ButtonsFollowRoleAndState()
     {
-        await using var rep = await OrdersPortal.StartAsync(backEnd, AppUserMode.power_user, decisionsHub: true);
+        await using var rep = await PortalContext.StartAsync(backEnd, AppUserMode.power_user, decisionsHub: true);
         var order = rep.Gd.ACTIVE_CompanyItem.Objednavky.Single();
         var cut = rep.Render<Page_T09_ObjednavkyPrehled>();
         cut.WaitForElement("#btn_oz_ok_7");
@@ -102,7 +102,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         inquiries.WaitForAssertion(() => Assert.Contains("PŘIPOJTE SE K INTERNETU!", inquiries.Markup));
         Assert.Empty(inquiries.FindAll("#btn_oz_schvalit_8"));
 
-        await using var customer = await OrdersPortal.StartAsync(backEnd, AppUserMode.basic_user, decisionsHub: true);
+        await using var customer = await PortalContext.StartAsync(backEnd, AppUserMode.basic_user, decisionsHub: true);
         var inquiry = customer.Gd.ACTIVE_CompanyItem.Poptavky.Single();
         cut = customer.Render<Page_T09_ObjednavkyPrehled>();
         cut.WaitForElement("#btn_copy_7");
@@ -157,7 +157,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [InlineData("badkey", "Klíč není platný hex.")]
     public async Task InvoicesListTotalsAndPreviewThePdfByItsBlobKind(string kind, string error)
     {
-        await using var p = await OrdersPortal.StartAsync(backEnd, AppUserMode.basic_user);
+        await using var p = await PortalContext.StartAsync(backEnd, AppUserMode.basic_user);
         var blob = kind switch
         {
             "pdf" => Pdf,
@@ -177,7 +177,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         var cut = p.Render<Page_T08_FakturyPrehled>();
         cut.WaitForAssertion(() => Assert.Contains("FV-9", cut.Markup));
         Assert.Matches(@"(?s)Celkem s DPH:.*873", cut.Markup);
-        OrdersPortal.Click(cut, "PDF");
+        PortalContext.Click(cut, "PDF");
         if (error == null)
             cut.WaitForAssertion(() => viewer.VerifyInvoke("renderPdfFromStream"));
         else

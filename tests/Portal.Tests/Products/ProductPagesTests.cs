@@ -14,7 +14,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task ProductPageListsPricesTakesQuantityChangesUnitOpensDetailAndSearches()
     {
-        await using var ctx = await PortalContext.LoadAsync(backEnd);
+        await using var ctx = await PortalContext.StartAsync(backEnd);
         var basket = ctx.Services.GetRequiredService<IPage_ObjednavkaPoptavkaNabidka_State>();
         var fungicid = ctx.P("10001");
         var page = ctx.Open<Page_T04_Doporucujeme>("doporucujeme/?bit=30");
@@ -59,7 +59,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task SeedsBundlesCommoditiesAndCompanyCard()
     {
-        await using var ctx = await PortalContext.LoadAsync(backEnd);
+        await using var ctx = await PortalContext.StartAsync(backEnd);
         var hnojivo = ctx.P("40003");
         hnojivo.BitFilterUnlimited[13] = hnojivo.BitFilterUnlimited[26] = true;   // a bundle (with Fungicid A) and a commodity
 
@@ -87,7 +87,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
     [Fact]
     public async Task PowerUserListsAndSearchesCustomers()
     {
-        await using var ctx = await PortalContext.LoadAsync(backEnd, AppUserMode.power_user);
+        await using var ctx = await PortalContext.StartAsync(backEnd, AppUserMode.power_user);
         var page = ctx.Render<Page_T02_PowerUser>();
         string[] Names() => page.FindAll("tr.e-row .entity-title").Select(e => e.TextContent).ToArray();
         page.WaitForAssertion(() => Assert.Equal(["Farma Dvůr", "Sad Jih"], Names()), Wait);

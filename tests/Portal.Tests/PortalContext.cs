@@ -1,9 +1,9 @@
 using System.Collections.Concurrent;
 using Bunit;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.SignalR;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using PRITENIX.DATA;
@@ -11,37 +11,25 @@ using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
 using PRITENIX.Service;
 using tech.pritenix.portal;
-using Xunit;
 
-namespace Portal.Tests.Orders;
+namespace Portal.Tests;
 
 /// <summary>
 /// The portal's services in a bunit context (through MauiProgram.AddPortalServices), loaded with the test
 /// back-end's data for one user mode; toasts are collected. Staff decisions go to <see cref="DecisionHub"/>.
 /// </summary>
-public sealed class OrdersPortal : BunitContext
+public sealed class PortalContext : BunitContext
 {
     public List<string> Toasts { get; } = new();
     public GlobalData Gd => Services.GetRequiredService<GlobalData>();
 
-    public static async Task<OrdersPortal> StartAsync(BackEnd backEnd, AppUserMode mode, bool decisionsHub = false)
+    public static async Task<PortalContext> StartAsync(BackEnd backEnd, AppUserMode mode = AppUserMode.basic_user, bool decisionsHub = false)
     {
-        var ctx = new OrdersPortal();
+        var ctx = new PortalContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        MauiProgram.AddPortalServices(ctx.Services, new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["AppDataDirectory"] = Directory.CreateTempSubdirectory("portal-orders").FullName,
-            ["HubUrl"] = (decisionsHub ? DecisionHub.Url : backEnd.Url) + "/hub",
-            ["DownloadsBaseAddress"] = backEnd.Url,
-        }).Build());
+        MauiProgram.AddPortalServices(ctx.Services, backEnd.Settings(Directory.CreateTempSubdirectory("portal-app").FullName, decisionsHub ? DecisionHub.Url : null));
         ctx.Services.GetRequiredService<ToastService>().OnShow += (t, m) => ctx.Toasts.Add(t + ": " + m);
-        string[] own = mode == AppUserMode.basic_user ? ["welrovel_produkty_all.json", "welrovel_user_U1.json"]
-            : ["welrovel_produkty_all.json", "welrovel_poweruser_P1.json", "welrovel_company_C1.json"];
-        var sds = ctx.Services.GetRequiredService<SecureDataService>();
-        await sds.SaveFileListAsync(BackEnd.Common.Concat(own).ToDictionary(f => f, f => SecureDataService.ComputeMd5(File.ReadAllBytes(Path.Combine(backEnd.Dir, f)))));
-        await sds.UpdateAppModeAsync(mode);
-        await sds.UpdateTimestampAsync(DateTime.UtcNow);
-        Assert.Equal(ResultEnum__OK_Error.OK, (await ctx.Gd.InitializeAsync_GlobalData("company-info/")).Result);
+        await backEnd.LoadAsync(ctx.Services, mode);
         if (decisionsHub)
         {
             ctx.Services.GetRequiredService<SignalRService>();
@@ -50,8 +38,16 @@ public sealed class OrdersPortal : BunitContext
         return ctx;
     }
 
+    public ProductItem P(string katalog) => Gd.Products.Single(p => p.Katalog == katalog);
+
+    public IRenderedComponent<T> Open<T>(string url) where T : IComponent
+    {
+        Services.GetRequiredService<NavigationManager>().NavigateTo(url);
+        return Render<T>();
+    }
+
     /// <summary>Clicks the button with this text once it is shown.</summary>
-    public static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent
+    public static void Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
     {
         AngleSharp.Dom.IElement button = null;
         cut.WaitForState(() => (button = cut.FindAll("button").FirstOrDefault(b => b.TextContent.Trim() == text)) != null);
