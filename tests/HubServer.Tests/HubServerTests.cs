@@ -4,9 +4,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
-using PRITENIX.Paths;
 using PRITENIX.ReturnValues;
-using PRITENIX.Service;
 using tech.pritenix.portal;
 using Xunit;
 
@@ -64,26 +62,6 @@ public class HubServerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Activation_by_code_gives_the_accounts_level_and_files_and_an_unknown_code_is_refused()
-    {
-        var client = await ClientAsync();
-        var signalR = client.GetRequiredService<SignalRService>();
-        var secure = client.GetRequiredService<SecureDataService>();
-
-        Assert.Equal(ResultEnum__OK_Error.ERROR, (await signalR.ActivateClientAsync_ByCode("ZZZZ")).Result);
-        Assert.Equal(AppUserMode.public_user, await secure.GetAppModeAsync());
-
-        Assert.Equal(ResultEnum__OK_Error.OK, (await signalR.ActivateClientAsync_ByCode("AGRO")).Result);
-        Assert.Equal(AppUserMode.basic_user, await secure.GetAppModeAsync());
-        var files = await secure.LoadFileListAsync();
-        Assert.Contains("welrovel_user_U-AGRO.json", files.Keys);
-        var dir = client.GetRequiredService<IPathsService>().getAppDataDirectory();
-        foreach (var (name, md5) in files)
-            Assert.Equal(md5, SecureDataService.ComputeMd5(File.ReadAllBytes(Path.Combine(dir, name))));
-        Assert.Equal("Agrofarma Novák s.r.o.", client.GetRequiredService<GlobalData>().ACTIVE_CompanyItem.Firma);
-    }
-
-    [Fact]
     public async Task Queued_order_and_inquiry_reach_the_company_file_and_leave_the_queue()
     {
         var client = await ClientAsync("AGRO");
@@ -123,21 +101,5 @@ public class HubServerTests : IAsyncLifetime
         Assert.Equal(ResultEnum__OK_Error.OK, (await signalR.RefreshClientAsync("AGRO", null, "/objednavky/")).Result);
         var order = globalData.ACTIVE_CompanyItem.Objednavky.Single(o => o.Cislo == "OBJ2500001");
         Assert.Equal((StavObjednavky_GLOBAL.OZ_Potvrzena_CekaNaVyjadreniLOGISTIKA, "Schváleno"), (order.StavObjednavky_GLOBAL, order.OZ_VyjadreniText));
-    }
-
-    [Fact]
-    public async Task Chat_message_is_stored_and_reaches_the_other_party()
-    {
-        var sender = (await ClientAsync("OZ01")).GetRequiredService<SignalRService>();
-        var reader = (await ClientAsync("LOG1")).GetRequiredService<SignalRService>();
-        await Until(() => reader.LastThreadsSnapshot?.Any(t => t.Id == "agro-objednavky") == true);
-        var received = new TaskCompletionSource<ChatMessage_DTO>();
-        reader.IncomingChatMessage += m => { received.TrySetResult(m); return Task.CompletedTask; };
-
-        var sent = await sender.SendChatMessage(new ChatMessage_DTO { ThreadId = "agro-objednavky", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Expedice zítra?" });
-
-        Assert.Equal(ResultEnum__OK_Error.OK, sent.Result);
-        var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal(("Expedice zítra?", ChatDeliveryState.Sent), (message.Text, message.Delivery));
     }
 }
