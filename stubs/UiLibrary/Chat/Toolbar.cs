@@ -34,10 +34,7 @@ namespace Syncfusion.Blazor.Navigations
             builder.OpenElement(0, "div");
             builder.AddMultipleAttributes(1, attributes);
             builder.AddAttribute(2, "role", "toolbar");
-            builder.OpenElement(3, "div");
-            builder.AddAttribute(4, "class", "e-toolbar-items");
-            builder.AddContent(5, ChildContent);
-            builder.CloseElement();
+            PortalRender.Div(builder, 3, "e-toolbar-items", ChildContent);
             builder.CloseElement();
         }
     }

@@ -27,10 +27,7 @@ public partial class CardHeader : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
-        b.OpenElement(0, "div");
-        b.AddAttribute(1, "class", "e-card-header");
-        b.AddContent(2, ChildContent);
-        b.CloseElement();
+        PortalRender.Div(b, 0, "e-card-header", ChildContent);
     }
 }
 
@@ -40,9 +37,6 @@ public partial class CardContent : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
-        b.OpenElement(0, "div");
-        b.AddAttribute(1, "class", "e-card-content");
-        b.AddContent(2, ChildContent);
-        b.CloseElement();
+        PortalRender.Div(b, 0, "e-card-content", ChildContent);
     }
 }

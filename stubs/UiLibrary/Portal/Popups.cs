@@ -126,20 +126,8 @@ public partial class DialogTemplates : ComponentBase
             b.CloseElement();
             b.CloseElement();
         }
-        if (Content != null)
-        {
-            b.OpenElement(5, "div");
-            b.AddAttribute(6, "class", "e-dlg-content");
-            b.AddContent(7, Content);
-            b.CloseElement();
-        }
-        if (FooterTemplate != null)
-        {
-            b.OpenElement(8, "div");
-            b.AddAttribute(9, "class", "e-footer-content");
-            b.AddContent(10, FooterTemplate);
-            b.CloseElement();
-        }
+        if (Content != null) PortalRender.Div(b, 5, "e-dlg-content", Content);
+        if (FooterTemplate != null) PortalRender.Div(b, 8, "e-footer-content", FooterTemplate);
     }
 }
 
@@ -149,10 +137,7 @@ public partial class DialogButtons : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
-        b.OpenElement(1, "div");
-        b.AddAttribute(2, "class", "e-footer-content");
-        b.AddContent(3, ChildContent);
-        b.CloseElement();
+        PortalRender.Div(b, 1, "e-footer-content", ChildContent);
     }
 }
 

@@ -1,5 +1,8 @@
 // Stand-in helper (not a type of the outside UI library): merges the class, style and other captured
 // unmatched attributes that the portal-side stand-in components put on their root element.
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
 namespace Syncfusion.Blazor;
 
 internal static class PortalRender
@@ -35,5 +38,14 @@ internal static class PortalRender
     {
         var s = (string.IsNullOrEmpty(width) ? "" : $"width:{Size(width)};") + (string.IsNullOrEmpty(height) ? "" : $"height:{Size(height)};");
         return s.Length == 0 ? null : s;
+    }
+
+    /// <summary>A div of this class around the content, on the sequence numbers seq to seq + 2.</summary>
+    internal static void Div(RenderTreeBuilder b, int seq, string cls, RenderFragment content)
+    {
+        b.OpenElement(seq, "div");
+        b.AddAttribute(seq + 1, "class", cls);
+        b.AddContent(seq + 2, content);
+        b.CloseElement();
     }
 }
