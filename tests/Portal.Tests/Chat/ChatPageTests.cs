@@ -1,13 +1,9 @@
-extern alias hub;
 using Bunit;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
-using tech.pritenix.portal;
 using tech.pritenix.portal.Components.Pages;
 using Xunit;
 
@@ -17,30 +13,9 @@ namespace Portal.Tests.Chat;
 /// The chat page (/novumczech-chat) of a customer's portal and a sales rep's portal (own services and data
 /// folder each), both talking to the back-end stand-in on a loopback port.
 /// </summary>
-public class ChatPageTests : IAsyncLifetime
+public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
 {
-    WebApplication _hub = null!;
-    readonly List<string> _dirs = new();
-
-    string Temp() { _dirs.Add(Directory.CreateTempSubdirectory("chattest").FullName); return _dirs[^1]; }
-
-    public async Task InitializeAsync()
-    {
-        _hub = hub::HubServer.HubServerApp.Build(["--urls", "http://127.0.0.1:0", "--data-dir", Temp()], _ => { });
-        await _hub.StartAsync();
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _hub.DisposeAsync();
-        foreach (var dir in _dirs) try { Directory.Delete(dir, true); } catch (IOException) { }
-    }
-
-    IServiceCollection Portal(IServiceCollection services, string dir) => MauiProgram.AddPortalServices(services,
-        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["HubUrl"] = _hub.Urls.First() + "/hub", ["DownloadsBaseAddress"] = _hub.Urls.First() + "/", ["AppDataDirectory"] = dir,
-        }).Build());
+    static string Temp() => Directory.CreateTempSubdirectory("chattest").FullName;
 
     /// <summary>Connects the portal's hub client and, with a code, activates it and waits for its chat threads.</summary>
     static async Task<SignalRService> Connect(IServiceProvider sp, string? code)
@@ -62,13 +37,13 @@ public class ChatPageTests : IAsyncLifetime
     public async Task Customer_and_sales_rep_exchange_messages_through_the_page_and_keep_the_thread()
     {
         string repDir = Temp();
-        var rep = Portal(new ServiceCollection(), repDir).BuildServiceProvider();
+        var rep = hub.Portal(new ServiceCollection(), repDir).BuildServiceProvider();
         var repHub = await Connect(rep, "OZ01");
         var atRep = new List<ChatMessage_DTO>();
         repHub.IncomingChatMessage += m => { lock (atRep) atRep.Add(m); return Task.CompletedTask; };
 
         await using var ctx = new BunitContext();
-        Portal(ctx.Services, Temp());
+        hub.Portal(ctx.Services, Temp());
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.JSInterop.SetupModule("/scripts/welrovelChat.js");
         var footer = ctx.JSInterop.Setup<string>("sfBlazor.ChatUI.getFooterValue", _ => true);
@@ -101,7 +76,7 @@ public class ChatPageTests : IAsyncLifetime
         page.WaitForAssertion(() => Assert.Contains("Potřebuji 10 l Herbexu", page.Markup));
         Assert.Contains("Zítra expedujeme.", page.Markup);
         await rep.DisposeAsync();
-        await using var restarted = Portal(new ServiceCollection(), repDir).BuildServiceProvider();
+        await using var restarted = hub.Portal(new ServiceCollection(), repDir).BuildServiceProvider();
         var snapshot = (await Connect(restarted, null)).LastThreadsSnapshot!.Single(t => t.Id == "zak-agro");
         Assert.Equal(["Dobrý den, jsem Váš obchodní zástupce. Pište mi sem.", "Potřebuji 10 l Herbexu", "Zítra expedujeme."], snapshot.Messages.Select(m => m.Text));
     }

@@ -1,29 +1,15 @@
-extern alias hub;
 using System.Collections.Concurrent;
 using Bunit;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
 using PRITENIX.Service;
-using tech.pritenix.portal;
 using tech.pritenix.portal.Components.Layout;
 using tech.pritenix.portal.Components.Pages;
 using Xunit;
 
 namespace Portal.Tests.Shell;
-
-/// <summary>The real back-end stand-in (stubs/HubServer) on a free port, on its own copy of the seed.</summary>
-public sealed class HubStandIn : IDisposable
-{
-    private readonly WebApplication _app = hub::HubServer.HubServerApp.Build(
-        ["--urls", "http://127.0.0.1:0", "--data-dir", Directory.CreateTempSubdirectory("hub6").FullName], _ => { });
-    public string Url { get; }
-    public HubStandIn() { _app.StartAsync().GetAwaiter().GetResult(); Url = _app.Urls.First(); }
-    public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
-}
 
 /// <summary>The shell as the program joins it: MauiProgram's services, the hub client's start, layout and pages.</summary>
 public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetime
@@ -35,11 +21,7 @@ public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetim
     public ShellTests(HubStandIn hub)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        MauiProgram.AddPortalServices(Services, new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["AppDataDirectory"] = Directory.CreateTempSubdirectory("portal6").FullName,
-            ["HubUrl"] = hub.Url + "/hub", ["DownloadsBaseAddress"] = hub.Url + "/",
-        }).Build());
+        hub.Portal(Services, Directory.CreateTempSubdirectory("portal6").FullName);
         Services.GetRequiredService<ToastService>().OnShow += (title, text) => _toasts.Enqueue(title + ": " + text);
         _gd = Services.GetRequiredService<GlobalData>();
     }
