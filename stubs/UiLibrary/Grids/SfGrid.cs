@@ -64,17 +64,6 @@ public abstract partial class GridBase : ComponentBase
         value is IFormattable formattable && !string.IsNullOrEmpty(format)
             ? formattable.ToString(format, CultureInfo.CurrentCulture)
             : Convert.ToString(value, CultureInfo.CurrentCulture);
-
-    /// <summary>A size as CSS: plain numbers are pixels.</summary>
-    internal static string CssSize(object size) => size switch
-    {
-        null => null,
-        string s when s.Length == 0 => null,
-        string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _) => s + "px",
-        string s => s,
-        IFormattable f => f.ToString(null, CultureInfo.InvariantCulture) + "px",
-        _ => size.ToString(),
-    };
 }
 
 public partial class SfGrid<TValue> : GridBase, IDisposable
@@ -306,8 +295,8 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
         builder.AddAttribute(2, "id", ID);
         builder.AddAttribute(3, "class", classes);
         // A percentage sizes the whole grid; a fixed height sizes its scrolling rows, as the header stays on top.
-        var height = CssSize(Height);
-        var style = (Width != null ? $"width:{CssSize(Width)};" : "") + (height?.EndsWith('%') == true ? $"height:{height};" : "");
+        var height = PortalRender.Size(Height);
+        var style = (Width != null ? $"width:{PortalRender.Size(Width)};" : "") + (height?.EndsWith('%') == true ? $"height:{height};" : "");
         if (style.Length > 0) builder.AddAttribute(4, "style", style);
 
         builder.OpenComponent<CascadingValue<GridBase>>(5);
@@ -344,7 +333,7 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
 
         builder.OpenElement(12, "div");
         builder.AddAttribute(13, "class", "e-gridcontent");
-        if (CssSize(Height) is { } height && !height.EndsWith('%')) builder.AddAttribute(14, "style", $"height:{height};");
+        if (PortalRender.Size(Height) is { } height && !height.EndsWith('%')) builder.AddAttribute(14, "style", $"height:{height};");
         builder.OpenElement(15, "table");
         builder.AddAttribute(16, "class", "e-table");
 
@@ -503,9 +492,9 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
     private static string ColumnStyle(GridColumn column, TextAlign align)
     {
         var style = "";
-        if (CssSize(column.Width) is { } width) style += $"width:{width};";
-        if (CssSize(column.MinWidth) is { } min) style += $"min-width:{min};";
-        if (CssSize(column.MaxWidth) is { } max) style += $"max-width:{max};";
+        if (PortalRender.Size(column.Width) is { } width) style += $"width:{width};";
+        if (PortalRender.Size(column.MinWidth) is { } min) style += $"min-width:{min};";
+        if (PortalRender.Size(column.MaxWidth) is { } max) style += $"max-width:{max};";
         if (align != TextAlign.Left) style += $"text-align:{align.ToString().ToLowerInvariant()};";
         return style.Length > 0 ? style : null;
     }

@@ -29,8 +29,8 @@ internal static class PortalRender
     internal static IEnumerable<KeyValuePair<string, object>> Rest(IDictionary<string, object> captured) =>
         captured?.Where(kv => kv.Key != "class" && kv.Key != "style");
 
-    /// <summary>A size given as a bare number ("150") means pixels.</summary>
-    internal static string Size(string size) =>
+    /// <summary>A size given as a bare number ("150") means pixels; none (null or "") gives null.</summary>
+    internal static string Size(string size) => string.IsNullOrEmpty(size) ? null :
         double.TryParse(size, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) ? size + "px" : size;
 
     /// <summary>An inline width/height style, or null (no attribute) when neither is given.</summary>
