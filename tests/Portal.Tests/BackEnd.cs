@@ -87,6 +87,13 @@ public sealed class BackEnd : IDisposable
         return gd;
     }
 
+    /// <summary>Waits up to 30 s for the condition, then asserts it.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 300 && !condition(); i++) await Task.Delay(100);
+        Assert.True(condition());
+    }
+
     public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
 }
 

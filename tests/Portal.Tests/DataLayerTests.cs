@@ -171,8 +171,7 @@ public class DataLayerTests(BackEnd backEnd) : IClassFixture<BackEnd>
             await hubClient.CheckForPendingOrdersAsync();
             await hubClient.CheckForPendingInquiriesAsync();
             Assert.True(gd.OrdersToSEND && gd.InquiriesToSEND);
-            for (var i = 0; i < 300 && (gd.OrdersToSEND || gd.InquiriesToSEND); i++) await Task.Delay(100);
-            Assert.False(gd.OrdersToSEND || gd.InquiriesToSEND);
+            await BackEnd.Until(() => !(gd.OrdersToSEND || gd.InquiriesToSEND));
         }
 
         var order = Assert.Single(await store.LoadAsync<OBJEDNAVKAPOPTAVKA_SEND_State>(STOREDATA_DATATYPE.Orders));

@@ -6,6 +6,7 @@ using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
 using tech.pritenix.portal.Components.Pages;
 using Xunit;
+using static Portal.Tests.BackEnd;
 
 namespace Portal.Tests.Chat;
 
@@ -25,12 +26,6 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
         if (code != null) Assert.Equal(ResultEnum__OK_Error.OK, (await hubClient.ActivateClientAsync_ByCode(code)).Result);
         await Until(() => hubClient.LastThreadsSnapshot != null);
         return hubClient;
-    }
-
-    static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 300 && !condition(); i++) await Task.Delay(100);
-        Assert.True(condition());
     }
 
     [Fact]

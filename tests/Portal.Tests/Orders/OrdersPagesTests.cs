@@ -36,9 +36,7 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
             Assert.Equal((0, 0), (product.OBJEDNAVKAPOPTAVKA_Objednat, state.OBJEDNAVKAPOPTAVKA_List.Count));
             // The queued document reaches the back-end with the basket's lines and note.
             DATA_OBJEDNAVKAPOPTAVKA_SEND_State_GUIDs_Reference sent = null;
-            for (var i = 0; i < 300 && sent == null; i++, await Task.Delay(100))
-                sent = BackEnd.Received.FirstOrDefault(m => m._GUID_Activation == p.Gd.InstallationId && m.DATA.OBJEDNAVKAPOPTAVKA_poznamka == button);
-            Assert.NotNull(sent);
+            await BackEnd.Until(() => (sent = BackEnd.Received.FirstOrDefault(m => m._GUID_Activation == p.Gd.InstallationId && m.DATA.OBJEDNAVKAPOPTAVKA_poznamka == button)) != null);
             var line = sent.DATA.ProductDetails["10001"];
             Assert.Equal(("501", 2, 10m), (sent.DATA.OBJEDNAVKAPOPTAVKA_ID_Firmy_POHODA, line.OBJEDNAVKAPOPTAVKA_Objednat, line.OBJEDNAVKAPOPTAVKA_pozadovana_sleva));
         }
