@@ -52,12 +52,13 @@ public sealed class BackEnd : IDisposable
             return File.Exists(path) ? Results.File(File.ReadAllBytes(path), "application/octet-stream") : Results.NotFound();
         });
         _app.MapHub<QueueHub>("/hub");
+        _app.MapHub<DecisionHub>("/decisions");
         _app.StartAsync().GetAwaiter().GetResult();
     }
 
-    /// <summary>The portal's settings: data folder, this back-end's downloads and its hub (or another's).</summary>
-    public IConfiguration Settings(string root, string hubUrl = null) => new ConfigurationBuilder()
-        .AddInMemoryCollection(new Dictionary<string, string> { ["AppDataDirectory"] = root, ["HubUrl"] = (hubUrl ?? Url) + "/hub", ["DownloadsBaseAddress"] = Url })
+    /// <summary>The portal's settings: data folder, this back-end's downloads and one of its hubs.</summary>
+    public IConfiguration Settings(string root, string hub = "/hub") => new ConfigurationBuilder()
+        .AddInMemoryCollection(new Dictionary<string, string> { ["AppDataDirectory"] = root, ["HubUrl"] = Url + hub, ["DownloadsBaseAddress"] = Url })
         .Build();
 
     public ServiceProvider Services(string root) => MauiProgram.AddPortalServices(new ServiceCollection(), Settings(root)).BuildServiceProvider();
@@ -115,6 +116,20 @@ public class QueueHub : Hub
                 DocumentNumber = "D-" + BackEnd.Received.Count,
             },
         };
+    }
+
+    public void ReceiveClientResponse(ClientMethodResponse response) { }
+}
+
+/// <summary>Test hub (BackEnd's /decisions) that accepts every message and keeps the staff decisions it got.</summary>
+public class DecisionHub : Hub
+{
+    public static readonly ConcurrentQueue<(HubMethodType Type, JToken Data)> Received = new();
+
+    public object InvokeServerMethod(HubMethodType type, JToken data)
+    {
+        Received.Enqueue((type, data));
+        return new { Result = ResultEnum__OK_Error.OK, OkObject = new JObject() };
     }
 
     public void ReceiveClientResponse(ClientMethodResponse response) { }

@@ -1,14 +1,8 @@
-using System.Collections.Concurrent;
 using Bunit;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json.Linq;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
-using PRITENIX.ReturnValues;
 using PRITENIX.Service;
 using tech.pritenix.portal;
 
@@ -27,7 +21,7 @@ public sealed class PortalContext : BunitContext
     {
         var ctx = new PortalContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        MauiProgram.AddPortalServices(ctx.Services, backEnd.Settings(Directory.CreateTempSubdirectory("portal-app").FullName, decisionsHub ? DecisionHub.Url : null));
+        MauiProgram.AddPortalServices(ctx.Services, backEnd.Settings(Directory.CreateTempSubdirectory("portal-app").FullName, decisionsHub ? "/decisions" : "/hub"));
         ctx.Services.GetRequiredService<ToastService>().OnShow += (t, m) => ctx.Toasts.Add(t + ": " + m);
         await backEnd.LoadAsync(ctx.Services, mode);
         if (decisionsHub)
@@ -53,36 +47,4 @@ public sealed class PortalContext : BunitContext
         cut.WaitForState(() => (button = cut.FindAll("button").FirstOrDefault(b => b.TextContent.Trim() == text)) != null);
         button.Click();
     }
-}
-
-/// <summary>Test hub that accepts every message and keeps the staff decisions it got.</summary>
-public class DecisionHub : Hub
-{
-    public static readonly ConcurrentQueue<(HubMethodType Type, JToken Data)> Received = new();
-    private static WebApplication _app;
-
-    public static string Url
-    {
-        get
-        {
-            if (_app == null)
-            {
-                var builder = WebApplication.CreateSlimBuilder();
-                builder.WebHost.UseUrls("http://127.0.0.1:0");
-                builder.Services.AddSignalR().AddNewtonsoftJsonProtocol();
-                _app = builder.Build();
-                _app.MapHub<DecisionHub>("/hub");
-                _app.StartAsync().GetAwaiter().GetResult();
-            }
-            return _app.Urls.First();
-        }
-    }
-
-    public object InvokeServerMethod(HubMethodType type, JToken data)
-    {
-        Received.Enqueue((type, data));
-        return new { Result = ResultEnum__OK_Error.OK, OkObject = new JObject() };
-    }
-
-    public void ReceiveClientResponse(ClientMethodResponse response) { }
 }
