@@ -16,7 +16,8 @@ namespace PRITENIX.DATA
         /// <summary>Unit as compared: trimmed, lower case, without a trailing dot ("Kg." → "kg").</summary>
         public static string NormalizeUnit(string unit) => (unit ?? "").Trim().TrimEnd('.').ToLowerInvariant();
 
-        public static bool IsBaleni(string unit) => NormalizeUnit(unit) == Baleni;
+        /// <summary>True for the pack, "bal" in any case (as the pages compare it: the raw string, not normalized).</summary>
+        public static bool IsBaleni(string unit) => !string.IsNullOrWhiteSpace(unit) && unit.Equals(Baleni, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>Factor for quantities: qty in <paramref name="to"/> = qty in <paramref name="from"/> × factor.</summary>
         public static bool TryGetFactor(string from, string to, out decimal factor)

@@ -116,8 +116,7 @@ namespace tech.pritenix.portal.Components.Pages
         /// <summary>True for a pack of exactly 1, 10, 100 or 1000 base units.</summary>
         public static bool IsPackToBaseExact(decimal? packToBase) => packToBase is 1m or 10m or 100m or 1000m;
 
-        public static bool IsBaleni(string? u) =>
-            !string.IsNullOrWhiteSpace(u) && u.Equals("bal", StringComparison.OrdinalIgnoreCase);
+        public static bool IsBaleni(string? u) => C.IsBaleni(u);
 
         /// <summary>
         /// Shows at most three decimals and drops trailing zeros. For example, 2 gives "2", 2.5 gives
