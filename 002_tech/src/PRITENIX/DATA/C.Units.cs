@@ -87,10 +87,10 @@ namespace PRITENIX.DATA
         /// - pokud je vybraná jednotka "bal", tak se snaží o integerové číslo
         /// - pokud je vybraná jednotka jiná než bal, takto se snaží o opků dané nastavení v MDB "ZAKLADNICH_JEDNOTEK_v_JEDNOM_BALENI"
         /// </summary>
-        /// <param name="qtyBase"></param>
+        /// <param name="currentInSelectedUnit"></param>
         /// <param name="baseUnit"></param>
-        /// <param name="selected"></param>
-        /// <param name="packToBase"></param>
+        /// <param name="selectedUnit"></param>
+        /// <param name="packSizeBase"></param>
         /// <returns></returns>
         public static decimal NextValidIntegerSelectedQty(decimal currentInSelectedUnit, string baseUnit, string selectedUnit, decimal packSizeBase)
         {
