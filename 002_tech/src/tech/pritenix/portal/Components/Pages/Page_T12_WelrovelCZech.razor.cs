@@ -6,6 +6,7 @@ using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Cards;
 using Syncfusion.Blazor.Notifications;
 using Syncfusion.Blazor.Popups;
+using tech.pritenix.portal.Components.Layout;
 using System.ComponentModel;
 using PRITENIX.DATA;
 
