@@ -688,6 +688,7 @@ namespace Syncfusion.Blazor.InteractiveChat
         private async Task UpdateFooterReplyWrapper(ChatMessage repliedMessage)
         {
             isMessageReplied = true;
+            footerRepliedMessage = new MessageReplyModel();
             footerRepliedMessage.Text = repliedMessage.Text;
             footerRepliedMessage.User = repliedMessage.Author;
             footerRepliedMessage.MentionUsers = repliedMessage.MentionUsers;
@@ -1258,13 +1259,20 @@ namespace Syncfusion.Blazor.InteractiveChat
             lastAddedMessageUser = newMessage.Author;
         }
 
+        private string NewMessageId()
+        {
+            var number = Messages.Count + 1;
+            while (Messages.Any(message => message?.ID == ID + "-message-" + number || message?.RepliedTo?.MessageID == ID + "-message-" + number)) number++;
+            return ID + "-message-" + number;
+        }
+
         private async Task MessageSent()
         {
 
             if (string.IsNullOrWhiteSpace(textAreaValue)) return;
             MessageReplyModel? repliedMessage = isMessageReplied ? footerRepliedMessage : null;
             var (content, mentionUsers) = GetUserMentionsFromContent(textAreaValue);
-            ChatMessage newMessage = CreateChatMessage(content, User, DateTime.Now, ID + "-message-" + (Messages.Count + 1), repliedMessage, false, false, mentionUsers);
+            ChatMessage newMessage = CreateChatMessage(content, User, DateTime.Now, NewMessageId(), repliedMessage, false, false, mentionUsers);
             var messageOptions = GetMessageOptionsToolbarItems(newMessage);
             ChatMessageSendEventArgs args = new ChatMessageSendEventArgs
             {
@@ -1290,7 +1298,7 @@ namespace Syncfusion.Blazor.InteractiveChat
             else
             {
                 var (updatedText, updatedMentionUsers) = GetUserMentionsFromContent(textAreaValue);
-                newMessage = CreateChatMessage(updatedText, User, DateTime.Now, ID + "-message-" + (Messages.Count + 1), repliedMessage, false, false, updatedMentionUsers);
+                newMessage = CreateChatMessage(updatedText, User, DateTime.Now, NewMessageId(), repliedMessage, false, false, updatedMentionUsers);
                 messageOptions = GetMessageOptionsToolbarItems(newMessage);
                 AddNewMessage(newMessage, messageOptions);
                 Messages.Add(newMessage);

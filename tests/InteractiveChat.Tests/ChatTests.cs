@@ -102,6 +102,30 @@ public class ChatTests : BunitContext
     }
 
     [Fact]
+    public void EachReplyKeepsTheQuoteItWasSentWith()
+    {
+        var cut = Chat(new List<ChatMessage> { new() { ID = "m1", Author = Ann, Text = "First" }, new() { ID = "m2", Author = Ann, Text = "Second" } });
+        foreach (var id in new[] { "m1", "m2" })
+        {
+            ClickIcon(cut, $"#{id} .e-chat-reply");
+            Type(cut, ChatEditor, "Re " + id);
+            Enter(cut, ChatEditor);
+        }
+        Assert.Equal(new[] { "First", "Second" }, Texts(cut, ".e-message-item .e-reply-message-text"));
+    }
+
+    [Fact]
+    public void MessageSentAfterADeleteGetsAnIdOfItsOwn()
+    {
+        var messages = new List<ChatMessage> { new() { Author = Ann, Text = "a" }, new() { Author = Ann, Text = "b" }, new() { Author = Me, Text = "c" } };
+        var cut = Chat(messages);
+        ClickIcon(cut, $"#{messages[1].ID} .e-chat-trash");
+        Type(cut, ChatEditor, "d");
+        Enter(cut, ChatEditor);
+        Assert.Equal(3, cut.FindAll(".e-message-item").Select(e => e.Id).Distinct().Count());
+    }
+
+    [Fact]
     public void HeaderToolbarItemRaisesItsClick()
     {
         ChatToolbarItemClickedEventArgs? clicked = null;
