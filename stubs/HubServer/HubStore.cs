@@ -193,15 +193,17 @@ public partial class HubStore
     /// <summary>An activated user gets the chat threads he takes part in when he logs in (admin: all).</summary>
     object Connect(Installation inst, Account? account, string connectionId, List<(string, ClientMethodRequest)> pushes)
     {
-        if (account != null)
-            pushes.Add((connectionId, new ClientMethodRequest
-            {
-                CorrelationId = Guid.NewGuid().ToString("N"),
-                MethodType = HubMethodType.FROM_HUB__FOR_CLIENT_POWERUSER_CHATS,
-                Data = _state.Chats.Where(t => Sees(account, t)).ToList(),
-            }));
+        if (account != null) pushes.Add((connectionId, ThreadsOf(account)));
         return Ok(StatusOf(inst));
     }
+
+    /// <summary>The thread list the account sees, taken now: the pushes go out after the lock is left.</summary>
+    ClientMethodRequest ThreadsOf(Account account) => new()
+    {
+        CorrelationId = Guid.NewGuid().ToString("N"),
+        MethodType = HubMethodType.FROM_HUB__FOR_CLIENT_POWERUSER_CHATS,
+        Data = JToken.FromObject(_state.Chats.Where(t => Sees(account, t)).ToList()),
+    };
 
     object Activate(Installation inst, DATA_FROM_CLIENT__FOR_HUB__Activate request, string connectionId, List<(string, ClientMethodRequest)> pushes)
     {
@@ -257,7 +259,8 @@ public partial class HubStore
             _state.Chats.Add(thread = new ChatThreadRecord { Id = message.ThreadId, Name = string.IsNullOrWhiteSpace(message.ThreadName) ? account.Name : message.ThreadName });
         if (!thread.Participants.Contains(account.ChatId)) thread.Participants.Add(account.ChatId);
         // A resent message (same Id) is stored once but confirmed again.
-        if (string.IsNullOrWhiteSpace(message.Id) || thread.Messages.All(m => m.Id != message.Id))
+        bool stored = string.IsNullOrWhiteSpace(message.Id) || thread.Messages.All(m => m.Id != message.Id);
+        if (stored)
         {
             if (string.IsNullOrWhiteSpace(message.Id)) message.Id = Guid.NewGuid().ToString("N");
             if (message.CreatedAt == default) message.CreatedAt = DateTime.UtcNow;
@@ -271,12 +274,16 @@ public partial class HubStore
         var push = new DATA_FROM_CLIENT__FOR_HUB_ChatMessage { ChatMessage = message };
         foreach (var (connectionId, installationId) in _connections)
             if (_state.Installations.TryGetValue(installationId, out var other) && AccountOf(other) is { } reader && Sees(reader, thread))
+            {
                 pushes.Add((connectionId, new ClientMethodRequest
                 {
                     CorrelationId = Guid.NewGuid().ToString("N"),
                     MethodType = HubMethodType.FROM_HUB__FOR_CLIENT_POWERUSER_MESSAGE,
                     Data = push,
                 }));
+                // The client hands the message only to an open chat page; the page applies the last thread list when it opens.
+                if (stored) pushes.Add((connectionId, ThreadsOf(reader)));
+            }
         return Ok(StatusOf(inst));
     }
 }

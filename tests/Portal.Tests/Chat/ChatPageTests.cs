@@ -75,4 +75,21 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
         var snapshot = (await Connect(restarted, null)).LastThreadsSnapshot!.Single(t => t.Id == "zak-agro");
         Assert.Equal(["Dobrý den, jsem Váš obchodní zástupce. Pište mi sem.", "Potřebuji 10 l Herbexu", "Zítra expedujeme."], snapshot.Messages.Select(m => m.Text));
     }
+
+    [Fact]
+    public async Task A_message_stored_while_the_chat_page_is_closed_is_in_the_thread_when_it_opens()
+    {
+        await using var rep = hub.Portal(new ServiceCollection(), Temp()).BuildServiceProvider();
+        var repHub = await Connect(rep, "OZ01");
+        await using var ctx = new BunitContext();
+        hub.Portal(ctx.Services, Temp());
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.JSInterop.SetupModule("/scripts/welrovelChat.js");
+        var customerHub = await Connect(ctx.Services, "AGRO");
+
+        await repHub.SendChatMessage(new ChatMessage_DTO { Id = "r2", ThreadId = "zak-agro", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Faktura je v příloze." });
+        await Until(() => customerHub.LastThreadsSnapshot!.Single(t => t.Id == "zak-agro").Messages.Any(m => m.Id == "r2"));
+        var page = ctx.Render<Page_T15_Chat___Kopie>();
+        page.WaitForAssertion(() => Assert.Contains("Faktura je v příloze.", page.Markup));
+    }
 }
