@@ -72,8 +72,11 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         inquiries.WaitForElement("textarea").Input("Cena neodpovídá.");
         PortalContext.Click(inquiries, "Odeslat");
         var inquiry = p.Gd.ACTIVE_CompanyItem.Poptavky.Single();
-        inquiries.WaitForAssertion(() => Assert.Equal(StavPoptavky_GLOBAL.OZ_odmitnuta, inquiry.StavPoptavky_GLOBAL));
-        Assert.Contains("Odmítnuto", inquiries.Find(".welrovel-badge").TextContent);
+        inquiries.WaitForAssertion(() =>
+        {
+            Assert.Equal(StavPoptavky_GLOBAL.OZ_odmitnuta, inquiry.StavPoptavky_GLOBAL);
+            Assert.Contains("Odmítnuto", inquiries.Find(".welrovel-badge").TextContent);
+        });
 
         var mine = DecisionHub.Received.Where(r => (string)r.Data["_GUID_Activation"] == p.Gd.InstallationId.ToString()).ToList();
         var approval = mine.Single(r => r.Type == HubMethodType.FROM_CLIENT__FOR_HUB__Order_OZ_State).Data.ToObject<DATA_OBJEDNAVKAPOPTAVKA_SEND_Order_OZ_State>().DATA;
