@@ -4,6 +4,7 @@
 // export are accepted and ignored: every row is shown. Written from the callers.
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
 using Microsoft.AspNetCore.Components;
@@ -191,6 +192,18 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
 
     private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => _ = Redraw();
 
+    /// <summary>A shown record that raises PropertyChanged redraws its row, as the library does for such items.</summary>
+    private void Observe(IEnumerable<TValue> items, bool observe)
+    {
+        foreach (var item in items.OfType<INotifyPropertyChanged>())
+        {
+            if (observe) item.PropertyChanged += OnItemChanged;
+            else item.PropertyChanged -= OnItemChanged;
+        }
+    }
+
+    private void OnItemChanged(object sender, PropertyChangedEventArgs e) => _ = Redraw();
+
     private List<SortColumn> CurrentSort =>
         _sort ?? DeclaredSort.Select(c => new SortColumn { Field = c.Field, Direction = c.Direction }).ToList();
 
@@ -200,6 +213,8 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
     private void Bind(List<TValue> source)
     {
         BindPending = false;
+        Observe(_source, false);
+        Observe(source, true);
         _source = source;
         _view = Sort(source);
         _selected.RemoveAll(s => !source.Contains(s, Same));
@@ -503,5 +518,6 @@ public partial class SfGrid<TValue> : GridBase, IDisposable
     {
         Disposed = true;
         if (_observed != null) _observed.CollectionChanged -= OnCollectionChanged;
+        Observe(_source, false);
     }
 }

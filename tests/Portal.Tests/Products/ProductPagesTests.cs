@@ -23,6 +23,8 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
 
         page.Find("#numericInput_10001 input").Change("3");
         page.WaitForAssertion(() => Assert.Equal((3, 1), (fungicid.OBJEDNAVKAPOPTAVKA_Objednat, basket.OBJEDNAVKAPOPTAVKA_Count)), Wait);
+        page.WaitForAssertion(() => Assert.Equal((3 * fungicid.Cena).ToString("N0"),   // the row's total follows its item
+            page.Find("tr.e-row").QuerySelectorAll(".price-int").Last().TextContent.Trim()), Wait);
 
         // l → bal (pack of 5 l): 3 l become one pack, stored as 5 l.
         page.Find("tr.e-row .unit-cell").Click();
