@@ -28,6 +28,12 @@ public static class MauiProgram
         var app = builder.Build();
         app.UseAntiforgery();
         app.MapStaticAssets();
+        // Font Awesome, as the build installed it from package.json.
+        app.UseStaticFiles(new StaticFileOptions
+        {
+            FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(Path.Combine(app.Environment.ContentRootPath, "node_modules/@fortawesome/fontawesome-free")),
+            RequestPath = "/lib/fontawesome",
+        });
         app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
         var hubClient = app.Services.GetRequiredService<SignalRService>();
         // Orders and inquiries queued before the last stop are sent again once connected.
