@@ -829,6 +829,8 @@ namespace PRITENIX.DATA
                                         NavigateToPage(OnSsucessNavigateTo);
                                     }
                                 }
+                                if (OnSsucessNavigateTo == "/poptavky/") { _Page_Poptavky_State.LIST_Items = ACTIVE_CompanyItem.Poptavky; if (PoptavkaVirtualExists) CreateVirtualPoptavka(); }
+                                if (OnSsucessNavigateTo == "/objednavky/") { _Page_Objednavky_State.LIST_Items = ACTIVE_CompanyItem.Objednavky; if (ObjednavkaVirtualExists) CreateVirtualObjednavka(); }
                             }
                         }
                         else
