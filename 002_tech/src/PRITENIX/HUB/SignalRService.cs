@@ -1362,6 +1362,7 @@ public class SignalRService : IAsyncDisposable
             {
                 inquiry.OBJEDNAVKAPOPTAVKA_pohodacislo = result.DocumentNumber;
                 inquiry.OBJEDNAVKAPOPTAVKA_stav = result.Status;
+                if (result.Status == OrderStatus.HOTOVO) _globalData.PoptavkaVirtualExists = false; // done: the save below drops it from the queue, the next refresh lists it
             },
         (globalData, hasPending) => globalData.InquiriesToSEND = hasPending
         );
@@ -1378,6 +1379,7 @@ public class SignalRService : IAsyncDisposable
             {
                 order.OBJEDNAVKAPOPTAVKA_pohodacislo = result.DocumentNumber;
                 order.OBJEDNAVKAPOPTAVKA_stav = result.Status;
+                if (result.Status == OrderStatus.HOTOVO) _globalData.ObjednavkaVirtualExists = false; // done: the save below drops it from the queue, the next refresh lists it
             },
             (globalData, hasPending) => globalData.OrdersToSEND = hasPending
         );
