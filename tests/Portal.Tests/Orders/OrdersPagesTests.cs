@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Portal.Tests.Orders;
 
-public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
+public class OrdersPagesTests(BackEnd backEnd, HubStandIn hub) : IClassFixture<BackEnd>, IClassFixture<HubStandIn>
 {
     [Fact]
     public async Task CustomerSendsBasketAsOrderThenAsInquiry()
@@ -40,6 +40,38 @@ public class OrdersPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
             var line = sent.DATA.ProductDetails["10001"];
             Assert.Equal(("501", 2, 10m), (sent.DATA.OBJEDNAVKAPOPTAVKA_ID_Firmy_POHODA, line.OBJEDNAVKAPOPTAVKA_Objednat, line.OBJEDNAVKAPOPTAVKA_pozadovana_sleva));
         }
+        // Both sends completed: the lists opened anew show no placeholder row ("Nová").
+        await BackEnd.Until(() => !p.Gd.ObjednavkaVirtualExists && !p.Gd.PoptavkaVirtualExists);
+        var orders = p.Render<Page_T09_ObjednavkyPrehled>();
+        var inquiries = p.Render<Page_T10_PoptavkyPrehled>();
+        orders.WaitForAssertion(() => Assert.Contains("OBJ-7", orders.Markup));
+        inquiries.WaitForAssertion(() => Assert.Contains("POP-8", inquiries.Markup));
+        Assert.DoesNotContain("Nová", orders.Markup + inquiries.Markup);
+    }
+
+    [Fact]
+    public async Task CustomersRefreshListsTheOrderJustSent()
+    {
+        await using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        hub.Portal(ctx.Services, Directory.CreateTempSubdirectory("portal-app").FullName);
+        var gd = ctx.Services.GetRequiredService<GlobalData>();
+        var hubClient = ctx.Services.GetRequiredService<SignalRService>();
+        await BackEnd.Until(() => gd.MY_ConnectionID != null);
+        await hubClient.ActivateClientAsync_ByCode("AGRO");
+        await BackEnd.Until(() => gd.FULL_APP_READY_Keys_data && gd.ACTIVE_CompanyItem != null);
+        gd.Products.Single(x => x.Katalog == "10001").OBJEDNAVKAPOPTAVKA_Objednat = 10;
+        ctx.Services.GetRequiredService<IPage_ObjednavkaPoptavkaNabidka_State>().OBJEDNAVKAPOPTAVKA_USER_poznamka = "Herbex na jaro";
+        var basket = ctx.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
+        PortalContext.Click(basket, "OBJEDNAT");
+        PortalContext.Click(basket, "Ano");
+
+        basket.WaitForAssertion(() => Assert.EndsWith("/objednavky/", ctx.Services.GetRequiredService<NavigationManager>().Uri));
+        var orders = ctx.Render<Page_T09_ObjednavkyPrehled>();
+        await BackEnd.Until(() => !gd.OrdersToSEND);
+        orders.WaitForElement("#btn_copy_100001");
+        orders.Find("#Button_Refresh").Click();
+        orders.WaitForAssertion(() => Assert.Contains("Herbex na jaro", orders.Markup), TimeSpan.FromSeconds(30));
     }
 
     [Fact]
