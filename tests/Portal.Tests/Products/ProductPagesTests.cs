@@ -40,7 +40,7 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         (label.SHA256, label.MD5Content) = ServeEncrypted(Path.Combine(backEnd.Dir, "ETIKE_Stitek_01"), "%PDF-1.4 štítek"u8.ToArray());
         var viewer = Path.Combine(Directory.CreateTempSubdirectory("viewer").FullName, "xdg-open");   // the system's viewer: opens nothing here
         File.WriteAllText(viewer, "#!/bin/sh\n");
-        File.SetUnixFileMode(viewer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(viewer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(viewer) + ":" + Environment.GetEnvironmentVariable("PATH"));
         page.Find("img[alt=PDF]").Click();
         var opened = Path.Combine(ctx.Services.GetRequiredService<PRITENIX.Paths.IPathsService>().getTempDirectory(), "dokument.pdf");
