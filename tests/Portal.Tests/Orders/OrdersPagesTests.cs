@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -21,6 +22,16 @@ public class OrdersPagesTests(BackEnd backEnd, HubStandIn hub) : IClassFixture<B
         var state = p.Services.GetRequiredService<IPage_ObjednavkaPoptavkaNabidka_State>();
         var product = p.Gd.Products.Single(x => x.Katalog == "10001");
         var nav = p.Services.GetRequiredService<NavigationManager>();
+
+        // An offered price with decimals, typed in the program's culture: the number box hands over "." and shows the value back with it.
+        CultureInfo.CurrentCulture = new("cs-CZ");
+        var hnojivo = p.P("40003");
+        hnojivo.OBJEDNAVKAPOPTAVKA_Nabidnout = 2;
+        var offer = p.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
+        PortalContext.Click(offer, "Nabídnout cenu");
+        offer.WaitForElement("input[step='0.01']").Change("9.5");
+        offer.WaitForAssertion(() => Assert.Equal(("9.5", 19m), (offer.Find("input[step='0.01']").GetAttribute("value"), state.NABIDKA_TotalPriceNakup_offer)));
+        hnojivo.OBJEDNAVKAPOPTAVKA_Nabidnout = 0;
 
         foreach (var (button, page) in new[] { ("OBJEDNAT", "/objednavky/"), ("POPTAT", "/poptavky/") })
         {
@@ -72,6 +83,16 @@ public class OrdersPagesTests(BackEnd backEnd, HubStandIn hub) : IClassFixture<B
         orders.WaitForElement("#btn_copy_100001");
         orders.Find("#Button_Refresh").Click();
         orders.WaitForAssertion(() => Assert.Contains("Herbex na jaro", orders.Markup), TimeSpan.FromSeconds(30));
+
+        // A send after the refresh: the list opened anew shows one placeholder row.
+        var herbex = gd.Products.Single(x => x.Katalog == "10001");
+        herbex.OBJEDNAVKAPOPTAVKA_Objednat = 5;
+        basket = ctx.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
+        PortalContext.Click(basket, "OBJEDNAT");
+        PortalContext.Click(basket, "Ano");
+        basket.WaitForState(() => herbex.OBJEDNAVKAPOPTAVKA_Objednat == 0);
+        var reopened = ctx.Render<Page_T09_ObjednavkyPrehled>();
+        reopened.WaitForAssertion(() => Assert.Single(reopened.FindAll("tr.e-row"), r => r.TextContent.Contains("Nová")));
     }
 
     [Fact]

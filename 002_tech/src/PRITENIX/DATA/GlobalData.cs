@@ -829,8 +829,8 @@ namespace PRITENIX.DATA
                                         NavigateToPage(OnSsucessNavigateTo);
                                     }
                                 }
-                                if (OnSsucessNavigateTo == "/poptavky/") { _Page_Poptavky_State.LIST_Items = ACTIVE_CompanyItem.Poptavky; if (PoptavkaVirtualExists) CreateVirtualPoptavka(); }
-                                if (OnSsucessNavigateTo == "/objednavky/") { _Page_Objednavky_State.LIST_Items = ACTIVE_CompanyItem.Objednavky; if (ObjednavkaVirtualExists) CreateVirtualObjednavka(); }
+                                if (OnSsucessNavigateTo == "/poptavky/") { _Page_Poptavky_State.LIST_Items = new ObservableCollection<PoptavkaItem>(ACTIVE_CompanyItem.Poptavky); if (PoptavkaVirtualExists) CreateVirtualPoptavka(); }
+                                if (OnSsucessNavigateTo == "/objednavky/") { _Page_Objednavky_State.LIST_Items = new ObservableCollection<ObjednavkaItem>(ACTIVE_CompanyItem.Objednavky); if (ObjednavkaVirtualExists) CreateVirtualObjednavka(); }
                             }
                         }
                         else
@@ -894,7 +894,7 @@ namespace PRITENIX.DATA
                             ACTIVE_CompanyItem = new CompanyItem(retval.OkObject, false, this);
                             if (OnSsucessNavigateTo == "/poptavky/")
                             {
-                                _Page_Poptavky_State.LIST_Items = ACTIVE_CompanyItem.Poptavky;
+                                _Page_Poptavky_State.LIST_Items = new ObservableCollection<PoptavkaItem>(ACTIVE_CompanyItem.Poptavky);
                                 if (PoptavkaVirtualExists == true)
                                 {
                                     CreateVirtualPoptavka();
@@ -902,7 +902,7 @@ namespace PRITENIX.DATA
                             }
                             if (OnSsucessNavigateTo == "/objednavky/")
                             {
-                                _Page_Objednavky_State.LIST_Items = ACTIVE_CompanyItem.Objednavky;
+                                _Page_Objednavky_State.LIST_Items = new ObservableCollection<ObjednavkaItem>(ACTIVE_CompanyItem.Objednavky);
                                 if (ObjednavkaVirtualExists == true)
                                 {
                                     CreateVirtualObjednavka();
