@@ -84,7 +84,7 @@ public class OrdersPagesTests(BackEnd backEnd, HubStandIn hub) : IClassFixture<B
         orders.Find("#Button_Refresh").Click();
         orders.WaitForAssertion(() => Assert.Contains("Herbex na jaro", orders.Markup), TimeSpan.FromSeconds(30));
 
-        // A send after the refresh: the list opened anew shows one placeholder row.
+        // A send after the refresh (which loaded new product items): the list opened anew shows one placeholder row.
         var herbex = gd.Products.Single(x => x.Katalog == "10001");
         herbex.OBJEDNAVKAPOPTAVKA_Objednat = 5;
         basket = ctx.Render<Page_T07_SouhrnObjednavkyPoptavkyNabidky>();
