@@ -97,6 +97,9 @@ public class DataLayerTests(BackEnd backEnd) : IClassFixture<BackEnd>
         Assert.Contains("není platný", await Check());
         await sds.SaveFileListAsync([]);
         Assert.Contains("Nemám seznam dat", await Check());
+        // A data load that cannot get its files gives up with an error, so the caller can try again later.
+        var load = await gd.InitializeAsync_GlobalData(false, 1, "company-info/").WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal((ResultEnum__OK_Error.ERROR, "Data aplikace nejsou připravena"), (load.Result, load.Message));
     }
 
     [Fact]

@@ -585,7 +585,9 @@ namespace PRITENIX.DATA
                         if (!bfirstTry)
                         {
                             _toastService.ShowToast("CHYBA", $"Data aplikace nejsou připravena");
+                            return new ReturnValues.ReturnValue__OK_Error { Result = ReturnValues.ResultEnum__OK_Error.ERROR, Message = "Data aplikace nejsou připravena" };
                         }
+                        bfirstTry = false;
 
                         await System.Threading.Tasks.Task.Delay(2500);
                     }
@@ -792,7 +794,7 @@ namespace PRITENIX.DATA
                     if (MOD_APLIKACE__AppUserMode == AppUserMode.basic_user)
                     {
                         ReturnValues.ReturnValue_Property__OK_Error<List<CompanyItemJSON>> retvaluser = await itemLoader.ONLINE_LoadJsonDataOBJECT_Async<List<CompanyItemJSON>>(UserDataKey, ONLINE_or_WASM, this);
-                        _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load ENDUSER data FIREM: {retvaluser.OkObject.Count}");
+                        _toastService.DEBUG_ShowToast("DEBUG", $"DONE Load ENDUSER data FIREM: {retvaluser.OkObject?.Count.ToString() ?? "-null-"}");
                         if (retvaluser.Result == ReturnValues.ResultEnum__OK_Error.OK)
                         {
                             if (retvaluser.OkObject.Count < 1)
