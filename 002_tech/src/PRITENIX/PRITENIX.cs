@@ -134,6 +134,25 @@ namespace PRITENIX.Utils
             entry.CopyTo(ms);
             return ms.ToArray();
         }
+
+        /// <summary>
+        /// Writes an opened document to its fixed temp file. While a viewer still holds that file open, a
+        /// separate copy is written beside it. Returns the path written.
+        /// </summary>
+        public static async Task<string> WriteTempFileAsync(string tempPath, byte[] data)
+        {
+            try
+            {
+                await File.WriteAllBytesAsync(tempPath, data);
+                return tempPath;
+            }
+            catch (IOException)
+            {
+                var copyPath = Path.Combine(Path.GetDirectoryName(tempPath), $"{Path.GetFileNameWithoutExtension(tempPath)}_{Guid.NewGuid():N}{Path.GetExtension(tempPath)}");
+                await File.WriteAllBytesAsync(copyPath, data);
+                return copyPath;
+            }
+        }
     }
 }
 

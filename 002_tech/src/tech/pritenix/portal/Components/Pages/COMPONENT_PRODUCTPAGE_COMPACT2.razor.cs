@@ -1003,8 +1003,8 @@ namespace tech.pritenix.portal.Components.Pages {
             // Only the type "ETIKE" is handled as a PDF. Every other file type is written with a
             // .jpg extension.
             if (item.FileType == "ETIKE") {
-                // A fixed temp name means each opened label replaces the last one. Pictures share
-                // dokument.jpg in the same way.
+                // A fixed temp name means each opened label replaces the last one, unless that one
+                // is still in use. Pictures share dokument.jpg in the same way.
                 tempPath = Path.Combine(tempDir, "dokument.pdf");
             } else {
                 tempPath = Path.Combine(tempDir, "dokument.jpg");
@@ -1019,7 +1019,7 @@ namespace tech.pritenix.portal.Components.Pages {
                 var bytes = File.ReadAllBytesAsync(sFilePAthAndNAme);
                 var decryptedData = PRITENIX.Utils.U.DecryptBytes_AES256(await bytes, key);
                 var unzippedData = PRITENIX.Utils.U.UnzipArchive(decryptedData);
-                await File.WriteAllBytesAsync(tempPath, unzippedData);
+                tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, unzippedData);
 
                 // Spustíme proces a otevřeme soubor v defaultní aplikaci
                 Process.Start(new ProcessStartInfo {
@@ -1064,7 +1064,7 @@ namespace tech.pritenix.portal.Components.Pages {
                 var bytes = File.ReadAllBytesAsync(sFilePAthAndNAme);
                 var decryptedData = PRITENIX.Utils.U.DecryptBytes_AES256(await bytes, key);
                 var unzippedData = PRITENIX.Utils.U.UnzipArchive(decryptedData);
-                await File.WriteAllBytesAsync(tempPath, unzippedData);
+                tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, unzippedData);
 
                 // Spustíme proces a otevřeme soubor v defaultní aplikaci
                 Process.Start(new ProcessStartInfo {
