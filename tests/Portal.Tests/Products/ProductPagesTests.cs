@@ -45,6 +45,12 @@ public class ProductPagesTests(BackEnd backEnd) : IClassFixture<BackEnd>
         page.Find("img[alt=PDF]").Click();
         var opened = Path.Combine(ctx.Services.GetRequiredService<PRITENIX.Paths.IPathsService>().getTempDirectory(), "dokument.pdf");
         page.WaitForAssertion(() => Assert.Equal("%PDF-1.4 štítek", File.ReadAllText(opened)), Wait);
+        // While the viewer still holds that file, the next open writes a copy beside it.
+        using (File.Open(opened, FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            page.WaitForAssertion(() => page.Find("img[alt=PDF]").Click(), Wait);
+            page.WaitForAssertion(() => Assert.Equal("%PDF-1.4 štítek", File.ReadAllText(Directory.GetFiles(Path.GetDirectoryName(opened), "dokument_*.pdf").Single())), Wait);
+        }
 
         page.Find("input.e-textbox").Input("HNOJ 40003");   // every word, any case
         page.WaitForAssertion(() => Assert.Equal("Hnojivo C", page.Find("tr.e-row .cell-two-rows__primary").TextContent.Trim()), Wait);

@@ -343,7 +343,7 @@ namespace tech.pritenix.portal.Components.Pages
                 // calls cannot be swapped.
                 byte[] FileData = PRITENIX.Utils.U.UnzipArchive(PRITENIX.Utils.U.DecryptBytes_AES256(
                     await File.ReadAllBytesAsync(sFilePAthAndNAme), key));
-                await File.WriteAllBytesAsync(tempPath, FileData);
+                tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, FileData);
                 // UseShellExecute lets the OS open the file with its associated viewer instead of
                 // trying to run it as a program.
                 ProcessStartInfo info = new() { FileName = tempPath, UseShellExecute = true };
@@ -385,7 +385,7 @@ namespace tech.pritenix.portal.Components.Pages
             if (File.Exists(sFilePAthAndNAme))
             {
                 byte[] FileData = PRITENIX.Utils.U.UnzipArchive(PRITENIX.Utils.U.DecryptBytes_AES256(await File.ReadAllBytesAsync(sFilePAthAndNAme), key));
-                await File.WriteAllBytesAsync(tempPath, FileData);
+                tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, FileData);
                 ProcessStartInfo info = new() { FileName = tempPath, UseShellExecute = true };
                 Process.Start(info);
             }
