@@ -238,6 +238,21 @@ public class OrdersPagesTests(BackEnd backEnd, HubStandIn hub) : IClassFixture<B
             cut.WaitForAssertion(() => Assert.Contains("Chyba: " + error, p.Toasts));
     }
 
+    [Fact]
+    public async Task InvoicesOfTheLoggedOutCompanyAreNotListedAgain()
+    {
+        await using var p = await PortalContext.StartAsync(backEnd, AppUserMode.basic_user);
+        var cut = p.Render<Page_T08_FakturyPrehled>();
+        cut.WaitForAssertion(() => Assert.Contains("FV-9", cut.Markup));
+
+        // The logout: the hub's answer makes the installation public, then the activation data is reset.
+        await p.Services.GetRequiredService<PRITENIX.Service.SecureDataService>().UpdateAppModeAsync(AppUserMode.public_user);
+        await p.Gd.ResetActivationData("activate/");
+        cut = p.Render<Page_T08_FakturyPrehled>();
+        cut.WaitForAssertion(() => Assert.Contains("grid-wrapper", cut.Markup));
+        Assert.DoesNotContain("FV-9", cut.Markup);
+    }
+
     /// <summary>What the browser module hands back: the decrypted bytes as a stream.</summary>
     private sealed class Decrypted(byte[] bytes) : IJSStreamReference
     {

@@ -776,13 +776,17 @@ namespace tech.pritenix.portal.Components.Pages
 
         /// <summary>
         /// Rebuilds LIST_FilteredItems from LIST_Items. If the company has no invoice list, or
-        /// LIST_Items is null, it returns and leaves LIST_FilteredItems as it was.
+        /// LIST_Items is null, it sets LIST_FilteredItems to an empty collection and returns.
         /// </summary>
         private async Task ApplyFilterAsync()
         {
             if (_globalData?.ACTIVE_CompanyItem?.Faktury == null ||
                 _PageState?.LIST_Items == null)
+            {
+                if (_PageState != null)
+                    _PageState.LIST_FilteredItems = new ObservableCollection<FakturaItem>();
                 return;
+            }
 
             // The search text and each invoice number go through the same RemoveDiacritics and
             // ToLowerInvariant steps, so they compare alike. A null or blank search returns the
