@@ -95,7 +95,7 @@ namespace tech.pritenix.portal.Components.Pages
         {
 			var selectedRows = await GRID_List.GetSelectedRecordsAsync();
 
-			if (selectedRows.Count > 0 && _PageState.SELECTED_Item == selectedRows[0])
+			if (selectedRows.Count == 0 || _PageState.SELECTED_Item == selectedRows[0])
 			{
 				_PageState.SELECTED_Item = null;
 			}
@@ -374,8 +374,9 @@ namespace tech.pritenix.portal.Components.Pages
 			{
 				_toastService.ShowToast("CHYBA", "Akci nelze provést.");
 				SentrySdk.CaptureMessage("NELZE schválit objenávku LOGISTIKEM", SentryLevel.Info);
-				// Every exit path ends in the close method. It writes the current dialog text back
-				// onto the order found by OBJEDNAVKA_id, including after a failed send.
+				// Every exit path ends in the close method, unless another dialog was opened meanwhile.
+				// It writes the current dialog text back onto the order found by OBJEDNAVKA_id,
+				// including after a failed send.
 				OBJEDNAVKA_LOGISTIK_VYJADRENI_Zavrit();
 				return;
 			}
@@ -399,7 +400,8 @@ namespace tech.pritenix.portal.Components.Pages
 					//g pokud se nepodařilo schválit směrem k Pohoda, vrátím stav zpět
 					//g chybu vypíšu na konzoli
 					_toastService.ShowToast("NELZE POTVRDIT - předat objednávku", result__SaveObjednavka_As_SEND_OrderAsync.Message);
-					OBJEDNAVKA_LOGISTIK_VYJADRENI_Zavrit();
+					if (!IsLOGISTIKCommentDialogVisible && !IsOZCommentDialogVisible)
+						OBJEDNAVKA_LOGISTIK_VYJADRENI_Zavrit();
 					
 					return;
 				}
@@ -438,7 +440,8 @@ namespace tech.pritenix.portal.Components.Pages
 				_toastService.ShowToast("NELZE POTVRDIT", (string?)result.Message);
 			}
 
-			OBJEDNAVKA_LOGISTIK_VYJADRENI_Zavrit();
+			if (!IsLOGISTIKCommentDialogVisible && !IsOZCommentDialogVisible)
+				OBJEDNAVKA_LOGISTIK_VYJADRENI_Zavrit();
 		}
 
 		/// <summary>
@@ -504,7 +507,8 @@ namespace tech.pritenix.portal.Components.Pages
 				_toastService.ShowToast("NELZE POTVRDIT", (string?)result.Message);
 			}
 
-			OBJEDNAVKA_OZ_VYJADRENI_Zavrit();
+			if (!IsLOGISTIKCommentDialogVisible && !IsOZCommentDialogVisible)
+				OBJEDNAVKA_OZ_VYJADRENI_Zavrit();
 		}
 
 		/// <summary>
@@ -624,7 +628,7 @@ namespace tech.pritenix.portal.Components.Pages
 				await Task.Delay(300, _filterCts.Token);
 				await ApplyFilterAsync(_filterCts.Token);
 			}
-			catch (TaskCanceledException)
+			catch (OperationCanceledException)
 			{
 				// nastavil se nový filtr, staré cancelled
 			}
