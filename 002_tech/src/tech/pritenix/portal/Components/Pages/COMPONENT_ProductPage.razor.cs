@@ -902,7 +902,7 @@ public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent, IDis
             var descryptedBytes = PRITENIX.Utils.U.DecryptBytes_AES256(bytes, key);
             var unzippedBytes = PRITENIX.Utils.U.UnzipArchive(descryptedBytes);
 
-            await File.WriteAllBytesAsync(tempPath, unzippedBytes);
+            tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, unzippedBytes);
 
             // UseShellExecute hands the temp file to the operating system's default viewer for its
             // extension.
@@ -958,7 +958,7 @@ public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent, IDis
             var descryptedBytes = PRITENIX.Utils.U.DecryptBytes_AES256(bytes, key);
             var unzippedBytes = PRITENIX.Utils.U.UnzipArchive(descryptedBytes);
 
-            await File.WriteAllBytesAsync(tempPath, unzippedBytes);
+            tempPath = await PRITENIX.Utils.U.WriteTempFileAsync(tempPath, unzippedBytes);
 
             Process.Start(new ProcessStartInfo
             {

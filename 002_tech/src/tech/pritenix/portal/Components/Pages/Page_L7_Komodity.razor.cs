@@ -791,7 +791,7 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange,
             // be decrypt first, then unzip.
             var raw = PRITENIX.Utils.U.DecryptBytes_AES256(await File.ReadAllBytesAsync(sFilePAthAndNAme), key);
             var zipped = PRITENIX.Utils.U.UnzipArchive(raw);
-            await File.WriteAllBytesAsync(tempFile, zipped);
+            tempFile = await PRITENIX.Utils.U.WriteTempFileAsync(tempFile, zipped);
 
             // otevřeme jej ve výchozí aplikaci
             var psi = new ProcessStartInfo { FileName = tempFile, UseShellExecute = true };
@@ -835,7 +835,7 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange,
         {
             var raw = PRITENIX.Utils.U.DecryptBytes_AES256(await File.ReadAllBytesAsync(sFilePAthAndNAme), key);
             var zipped = PRITENIX.Utils.U.UnzipArchive(raw);
-            await File.WriteAllBytesAsync(tempFile, zipped);
+            tempFile = await PRITENIX.Utils.U.WriteTempFileAsync(tempFile, zipped);
 
             // otevřeme jej ve výchozí aplikaci
             var psi = new ProcessStartInfo { FileName = tempFile, UseShellExecute = true };
