@@ -749,6 +749,8 @@ public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent, IDis
     {
 
         var selectedRecords = await GRID_List.GetSelectedRecordsAsync();
+        if (selectedRecords.Count == 0)
+            _PageState.SELECTED_ProductItem = null;
         if (selectedRecords.Count > 0)
         {
             if (_PageState.SELECTED_ProductItem == selectedRecords[0])

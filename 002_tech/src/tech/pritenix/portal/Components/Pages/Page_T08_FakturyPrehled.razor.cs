@@ -689,7 +689,7 @@ namespace tech.pritenix.portal.Components.Pages
         {
             if (_PageState == null) return;
             var selectedRecordsDeselect = await GRID_List.GetSelectedRecordsAsync();
-            if (selectedRecordsDeselect.Count > 0 && _PageState.SELECTED_Item == selectedRecordsDeselect[0])
+            if (selectedRecordsDeselect.Count == 0 || _PageState.SELECTED_Item == selectedRecordsDeselect[0])
             {
                 _PageState.SELECTED_Item = null;
             }

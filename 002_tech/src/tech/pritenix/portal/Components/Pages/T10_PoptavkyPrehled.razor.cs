@@ -1001,6 +1001,8 @@ namespace tech.pritenix.portal.Components.Pages
         public async Task List_OnRowDeselected(RowDeselectEventArgs<PoptavkaItem> args)
         {
             List<PoptavkaItem> list = await this.GRID_ListPoptavka.GetSelectedRecordsAsync();
+            if (list.Count == 0)
+                _PageState.SELECTED_Item = null;
             if (list.Count > 0)
             {
                 if (_PageState.SELECTED_Item == list[0])
@@ -1142,7 +1144,7 @@ namespace tech.pritenix.portal.Components.Pages
                 await Task.Delay(300, _filterCts.Token);         // debounce 
                 await ApplyFilterAsync(_filterCts.Token);        // aplikuj filtr
             }
-            catch (TaskCanceledException) { /* nový vstup přerušil starý */ }
+            catch (OperationCanceledException) { /* nový vstup přerušil starý */ }
         }
 
 
