@@ -1492,18 +1492,18 @@ namespace tech.pritenix.portal.Components.Pages
 
             if (res.Result == ResultEnum__OK_Error.OK)
             {
-                nalezenaPoptavka.OZ_VyjadreniText = OZCommentPublic;
-                nalezenaPoptavka.OZ_VyjadreniInterniText = OZCommentInternal;
+                nalezenaPoptavka.OZ_VyjadreniText = publicText;
+                nalezenaPoptavka.OZ_VyjadreniInterniText = internalText;
                 nalezenaPoptavka.OZ_DatumVyjadreni = DateTime.Now;
 
                 // Approval moves the inquiry to ZAK_ceka_na_rozhodnuti, which is the
                 // state the customer then acts on. Rejection ends it as OZ_odmitnuta. The OZ and
                 // customer sub-states are set to match, so all three fields always agree after a
                 // successful call.
-                nalezenaPoptavka.StavPoptavky_GLOBAL = bPOPTAVKA_OZ_SCHVALENA ? StavPoptavky_GLOBAL.ZAK_ceka_na_rozhodnuti : StavPoptavky_GLOBAL.OZ_odmitnuta;
+                nalezenaPoptavka.StavPoptavky_GLOBAL = bIsConfirmed ? StavPoptavky_GLOBAL.ZAK_ceka_na_rozhodnuti : StavPoptavky_GLOBAL.OZ_odmitnuta;
 
-                nalezenaPoptavka.OZ_StavVyjadreni = bPOPTAVKA_OZ_SCHVALENA ? OZ_Stav.schvaleno : OZ_Stav.odmitnuto;
-                nalezenaPoptavka.USER_StavVyjadreni = bPOPTAVKA_OZ_SCHVALENA ? Customer_Stav.posledni_stav_byla_schvalena : Customer_Stav.posledni_stav_byla_odmitnuta;
+                nalezenaPoptavka.OZ_StavVyjadreni = bIsConfirmed ? OZ_Stav.schvaleno : OZ_Stav.odmitnuto;
+                nalezenaPoptavka.USER_StavVyjadreni = bIsConfirmed ? Customer_Stav.posledni_stav_byla_schvalena : Customer_Stav.posledni_stav_byla_odmitnuta;
             }
             else
             {
@@ -1512,10 +1512,10 @@ namespace tech.pritenix.portal.Components.Pages
             }
 
             // This must stay last. It clears POPTAVKA_id, both comment texts and
-            // bPOPTAVKA_OZ_SCHVALENA, and the success branch above reads those fields. If it ran
-            // before that branch, the row would store empty comments and always take the rejected
-            // state, because the flag would already be false.
-            CloseOZCommentDialog();
+            // bPOPTAVKA_OZ_SCHVALENA. When another inquiry's dialog was opened during the call,
+            // those fields are that dialog's, so they are left as they are.
+            if (!IsOZCommentDialogVisible)
+                CloseOZCommentDialog();
         }
 
         /// <summary>
