@@ -387,12 +387,12 @@ public partial class COMPONENT_ProductPageV9<TPageState> : ProductFunctionsCompo
         ),
     };
 
-    private async Task dld()
+    private async Task ResetGridOrderClick()
     {
         await ResetGridOrder();
     }
 
-    private Task dle()
+    private Task ToggleTopPanelClick()
         => ToggleTopTanel();
 
 }

@@ -27,7 +27,7 @@ namespace tech.pritenix.portal.Components.Pages
                 /// OZ_Ceka_na_vyjadreni_Od_OZ states produce content. Any other state, or a null or
                 /// non-ObjednavkaItem context, gets an empty fragment, so the cell is blank.
                 /// </summary>
-                RenderFragment getContent1(object context)
+                RenderFragment OZAkce(object context)
         {
             var item = (context as ObjednavkaItem);
 
@@ -153,11 +153,11 @@ namespace tech.pritenix.portal.Components.Pages
             }
             }
         /// <summary>
-        /// Builds the copy cell. The context must be a non-null ObjednavkaItem: unlike getContent1,
+        /// Builds the copy cell. The context must be a non-null ObjednavkaItem: unlike OZAkce,
         /// there is no blank fallback, and the non-processing branch reads
         /// item.POHODA_OBJEDNAVKA_ID directly.
         /// </summary>
-        RenderFragment getContent2(object context)
+        RenderFragment KopieAkce(object context)
         {
             var item = (context as ObjednavkaItem);
 
@@ -216,7 +216,7 @@ namespace tech.pritenix.portal.Components.Pages
         /// null item or a missing DatumVytvoreni leaves the cell empty. A context of another type
         /// throws InvalidCastException.
         /// </summary>
-        RenderFragment getContent3(object context)
+        RenderFragment DatumVytvoreniCell(object context)
         {
             return(__builder4) =>
             {
@@ -232,10 +232,10 @@ namespace tech.pritenix.portal.Components.Pages
             ;
         }
         /// <summary>
-        /// This cell follows the same rules as getContent3, for USER_PozadovaneDatumSplatnosti: it
+        /// This cell follows the same rules as DatumVytvoreniCell, for USER_PozadovaneDatumSplatnosti: it
         /// stays empty when the item or the date is null.
         /// </summary>
-        RenderFragment getContent4(object context)
+        RenderFragment PozadovaneDatumSplatnostiCell(object context)
         {
             return(__builder4) =>
             {
