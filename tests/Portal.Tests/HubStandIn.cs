@@ -10,7 +10,7 @@ namespace Portal.Tests;
 public sealed class HubStandIn : IDisposable
 {
     private readonly WebApplication _app = hub::HubServer.HubServerApp.Build(
-        ["--urls", "http://127.0.0.1:0", "--data-dir", Directory.CreateTempSubdirectory("hub6").FullName], _ => { });
+        ["--urls", "http://127.0.0.1:0", "--data-dir", Directory.CreateTempSubdirectory("hub-data").FullName], _ => { });
     public string Url { get; }
     public HubStandIn() { _app.StartAsync().GetAwaiter().GetResult(); Url = _app.Urls.First(); }
 

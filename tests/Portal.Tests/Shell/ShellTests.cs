@@ -21,7 +21,7 @@ public class ShellTests : BunitContext, IClassFixture<HubStandIn>, IAsyncLifetim
     public ShellTests(HubStandIn hub)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        hub.Portal(Services, Directory.CreateTempSubdirectory("portal6").FullName);
+        hub.Portal(Services, Directory.CreateTempSubdirectory("portal-app").FullName);
         Services.GetRequiredService<ToastService>().OnShow += (title, text) => _toasts.Enqueue(title + ": " + text);
         _gd = Services.GetRequiredService<GlobalData>();
     }
