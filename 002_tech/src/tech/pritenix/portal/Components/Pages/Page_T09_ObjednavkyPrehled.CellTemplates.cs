@@ -220,13 +220,13 @@ namespace tech.pritenix.portal.Components.Pages
         {
             return(__builder4) =>
             {
-                var c = ((ObjednavkaItem)context);
+                var c = (ObjednavkaItem)context;
 
                 if (c != null && (c.DatumVytvoreni != null))
                 {
                     // In a custom date format the dots are literal, so the output is two-digit day
                     // and month plus a four-digit year, whatever the current culture.
-                    __builder4.AddContent(551, ((ObjednavkaItem)context).DatumVytvoreni.Value.ToString("dd.MM.yyyy"));
+                    __builder4.AddContent(551, c.DatumVytvoreni.Value.ToString("dd.MM.yyyy"));
                 }
             }
             ;
@@ -239,11 +239,11 @@ namespace tech.pritenix.portal.Components.Pages
         {
             return(__builder4) =>
             {
-                var c = ((ObjednavkaItem)context);
+                var c = (ObjednavkaItem)context;
 
                 if (c != null && (c.USER_PozadovaneDatumSplatnosti != null))
                 {
-                    __builder4.AddContent(589, ((ObjednavkaItem)context).USER_PozadovaneDatumSplatnosti.Value.ToString("dd.MM.yyyy"));
+                    __builder4.AddContent(589, c.USER_PozadovaneDatumSplatnosti.Value.ToString("dd.MM.yyyy"));
                 }
             }
             ;

@@ -437,7 +437,7 @@ namespace tech.pritenix.portal.Components.Pages
 			{
 				//g pokud se nepodařilo schvalit na serveru vracím zpět původní stav objednávky
 				nalezenaObjednavka.StavObjednavky_GLOBAL = puvodniStav;
-				_toastService.ShowToast("NELZE POTVRDIT", (string?)result.Message);
+				_toastService.ShowToast("NELZE POTVRDIT", result.Message);
 			}
 
 			if (!IsLOGISTIKCommentDialogVisible && !IsOZCommentDialogVisible)
@@ -504,7 +504,7 @@ namespace tech.pritenix.portal.Components.Pages
 			{
 				// vracím původní stav
 				nalezenaObjednavka.StavObjednavky_GLOBAL = puvodniStav;
-				_toastService.ShowToast("NELZE POTVRDIT", (string?)result.Message);
+				_toastService.ShowToast("NELZE POTVRDIT", result.Message);
 			}
 
 			if (!IsLOGISTIKCommentDialogVisible && !IsOZCommentDialogVisible)
