@@ -45,7 +45,7 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
         await Connect(ctx.Services, "AGRO");
         var thread = () => ctx.Services.GetRequiredService<GlobalData>().CHAT_State.Chats.Single(c => c.ThreadId == "zak-agro");
 
-        var page = ctx.Render<Page_T15_Chat___Kopie>();
+        var page = ctx.Render<Page_T15_NovumCzechChat>();
         page.WaitForAssertion(() => Assert.Contains("Pište mi sem", page.Markup));
         void Type(string text)
         {
@@ -67,7 +67,7 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
 
         // A reload renders the page anew from the portal's state; a restarted portal gets the thread from the hub.
         await ctx.DisposeComponentsAsync();
-        page = ctx.Render<Page_T15_Chat___Kopie>();
+        page = ctx.Render<Page_T15_NovumCzechChat>();
         page.WaitForAssertion(() => Assert.Contains("Potřebuji 10 l Herbexu", page.Markup));
         Assert.Contains("Zítra expedujeme.", page.Markup);
         await rep.DisposeAsync();
@@ -89,7 +89,7 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
 
         await repHub.SendChatMessage(new ChatMessage_DTO { Id = "r2", ThreadId = "zak-agro", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Faktura je v příloze." });
         await Until(() => customerHub.LastThreadsSnapshot!.Single(t => t.Id == "zak-agro").Messages.Any(m => m.Id == "r2"));
-        var page = ctx.Render<Page_T15_Chat___Kopie>();
+        var page = ctx.Render<Page_T15_NovumCzechChat>();
         page.WaitForAssertion(() => Assert.Contains("Faktura je v příloze.", page.Markup));
     }
 }

@@ -18,7 +18,7 @@ namespace tech.pritenix.portal.Components.Pages;
 
 
 [Route("/novumczech-chat")]
-public partial class Page_T15_Chat___Kopie : ComponentBase, IAsyncDisposable
+public partial class Page_T15_NovumCzechChat : ComponentBase, IAsyncDisposable
 {
     [Inject] private GlobalData _globalData { get; set; } = default!;
     [Inject] private SignalRService _signalRService { get; set; } = default!;
