@@ -869,13 +869,13 @@ namespace tech.pritenix.portal.Components.Pages {
         public async Task List_OnRowDeselected(RowDeselectEventArgs<ProductItem> args) {
 
             var selected = await GRID_List.GetSelectedRecordsAsync();
-            if (selected.Count == 0)
-                _PageState.SELECTED_ProductItem = null;
             if (selected.Count > 0) {// if active selected
                 if (_PageState.SELECTED_ProductItem == selected[0]) {
                     _PageState.SELECTED_ProductItem = null;
                 }
                 await InvokeAsync(StateHasChanged);
+            } else {
+                _PageState.SELECTED_ProductItem = null;
             }
         }
 

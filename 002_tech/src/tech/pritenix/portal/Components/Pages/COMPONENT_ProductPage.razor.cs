@@ -749,14 +749,14 @@ public class COMPONENT_ProductPage<TPageState> : ProductFunctionsComponent, IDis
     {
 
         var selectedRecords = await GRID_List.GetSelectedRecordsAsync();
-        if (selectedRecords.Count == 0)
-            _PageState.SELECTED_ProductItem = null;
         if (selectedRecords.Count > 0)
         {
             if (_PageState.SELECTED_ProductItem == selectedRecords[0])
                 _PageState.SELECTED_ProductItem = null;
             await InvokeAsync(StateHasChanged);
         }
+        else
+            _PageState.SELECTED_ProductItem = null;
     }
 
 

@@ -1001,8 +1001,6 @@ namespace tech.pritenix.portal.Components.Pages
         public async Task List_OnRowDeselected(RowDeselectEventArgs<PoptavkaItem> args)
         {
             List<PoptavkaItem> list = await this.GRID_ListPoptavka.GetSelectedRecordsAsync();
-            if (list.Count == 0)
-                _PageState.SELECTED_Item = null;
             if (list.Count > 0)
             {
                 if (_PageState.SELECTED_Item == list[0])
@@ -1012,6 +1010,8 @@ namespace tech.pritenix.portal.Components.Pages
 
                 this.StateHasChanged();
             }
+            else
+                _PageState.SELECTED_Item = null;
         }
 
         /// <summary>
