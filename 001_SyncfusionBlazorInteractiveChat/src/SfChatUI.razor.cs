@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Ganss.Xss;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -1424,7 +1425,7 @@ namespace Syncfusion.Blazor.InteractiveChat
             {
                 // Regex to match mention placeholders in text
                 Regex placeholderRegex = new Regex(@"\{(-?\d+)\}");
-                string messageText = message != null ? message.Text : replyMessage.Text;
+                string messageText = Sanitizer.Sanitize(message != null ? message.Text : replyMessage.Text);
                 MatchCollection placeholderMatches = placeholderRegex.Matches(messageText);
 
                 List<(string placeholder, int _index)> mentionMatches = new List<(string, int)>();
@@ -1455,10 +1456,13 @@ namespace Syncfusion.Blazor.InteractiveChat
                     }
 
                 }
-                return WebUtility.HtmlDecode(messageText);
+                return messageText;
             }
-            return WebUtility.HtmlDecode(message != null ? message.Text : replyMessage.Text);
+            return Sanitizer.Sanitize(message != null ? message.Text : replyMessage.Text);
         }
+
+        // Message text is the editor's HTML and is shown as markup: scripts, handlers and other unsafe markup are removed first.
+        private static readonly HtmlSanitizer Sanitizer = new HtmlSanitizer();
 
         private static string GetMentionChipElement(UserModel user)
         {

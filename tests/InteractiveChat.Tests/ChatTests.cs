@@ -63,6 +63,14 @@ public class ChatTests : BunitContext
         Assert.Equal(new[] { "Hello", "World" }, sent);
         Assert.Equal(new[] { "Hello", "World" }, Texts(cut, ".e-right .e-text"));
         JSInterop.VerifyInvoke("sfBlazor.ChatUI.emptyFooterValue", 2);
+
+        // The editor gives typed markup encoded; it stays text, and a handler in pasted markup is removed.
+        Type(cut, ChatEditor, "&lt;b&gt;Hi&lt;/b&gt;<img src=\"x\" onerror=\"alert(1)\">");
+        Enter(cut, ChatEditor);
+        cut.Render();
+        var shown = cut.FindAll(".e-right .e-text").Last();
+        Assert.Equal("<b>Hi</b>", shown.TextContent.Trim());
+        Assert.Null(shown.QuerySelector("img")!.GetAttribute("onerror"));
     }
 
     [Fact]
