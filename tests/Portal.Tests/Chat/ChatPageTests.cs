@@ -1,6 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using System.Text.Json;
 using PRITENIX.DATA;
 using PRITENIX.HUB;
 using PRITENIX.ReturnValues;
@@ -84,12 +85,19 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
         await using var ctx = new BunitContext();
         hub.Portal(ctx.Services, Temp());
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.JSInterop.SetupModule("/scripts/welrovelChat.js");
+        // A message sent while offline waits in the page's cache (the browser's storage) until the page opens again.
+        ctx.JSInterop.SetupModule("/scripts/welrovelChat.js").Setup<string>("getItem", "novumczech-chat-state-v1").SetResult(JsonSerializer.Serialize(new CHAT_State
+        {
+            Chats = [new() { ThreadId = "zak-agro", Messages = [new() { Id = "m_offline", ThreadId = "zak-agro", SenderId = "U-AGRO", Text = "Poslat zítra", CreatedAt = DateTime.Now }] }]
+        }));
         var customerHub = await Connect(ctx.Services, "AGRO");
 
         await repHub.SendChatMessage(new ChatMessage_DTO { Id = "r2", ThreadId = "zak-agro", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Faktura je v příloze." });
         await Until(() => customerHub.LastThreadsSnapshot!.Single(t => t.Id == "zak-agro").Messages.Any(m => m.Id == "r2"));
         var page = ctx.Render<Page_T15_NovumCzechChat>();
         page.WaitForAssertion(() => Assert.Contains("Faktura je v příloze.", page.Markup));
+        Assert.Contains("Poslat zítra", page.Markup);
+        var thread = ctx.Services.GetRequiredService<GlobalData>().CHAT_State.Chats.Single(c => c.ThreadId == "zak-agro");
+        await Until(() => thread.Messages.Any(m => m.Id == "m_offline" && m.Delivery == ChatDeliveryState.Sent)); // the hub confirmed it
     }
 }

@@ -70,18 +70,20 @@ public partial class Page_T15_NovumCzechChat : ComponentBase, IAsyncDisposable
 
         // 1) Pokud už MainLayout načetl/synchronizoval chaty, NEpřepisujeme je prázdným seedem.
         var chats = _globalData.CHAT_State?.Chats;
-        // Chats already present in GlobalData are kept. The local cache is read only when they
-        // hold nothing beyond the seed thread.
+        // Chats already present in GlobalData are kept, and the cached unsent own messages are
+        // added to them. Only when they hold nothing beyond the seed thread is the state seeded.
+        var raw = await _js.InvokeAsync<string>("getItem", CHAT_CONTENT_KEY);
         if (chats != null && chats.Count > 0 &&
             chats.Any(c => c.ThreadId != "00000000000000000000000000000000" || c.Messages.Count > 0))
         {
+            try { if (!string.IsNullOrWhiteSpace(raw)) MergeLocalPendingFromPersisted(JsonSerializer.Deserialize<CHAT_State>(raw)); }
+            catch { /* ignore corrupted cache */ }
             RebindUiMessages();
             // NEpřepisovat předešlý obsah
         }
         else
         {
             // 2) Edge-case: lokální (standalone) režim bez serveru -> zatáhneme JS cache do GlobalData
-            var raw = await _js.InvokeAsync<string>("getItem", CHAT_CONTENT_KEY);
             // The state is seeded before merging, so a missing or corrupt cache still leaves one
             // thread and a valid CurrentChatId.
             _globalData.CHAT_State = SeedData(); // vždy alespoň prázdný seed
@@ -123,8 +125,8 @@ public partial class Page_T15_NovumCzechChat : ComponentBase, IAsyncDisposable
     // Přidá do aktuálního stavu vlastní zprávy, které jsou lokálně „nepotvrzené“.
     private void MergeLocalPendingFromPersisted(CHAT_State persisted)
     {
-        // Only the user's own unconfirmed messages are taken from the cache. They are appended
-        // without duplicate checks, so the target threads are expected not to hold them already.
+        // Only the user's own unconfirmed messages are taken from the cache, and only those whose
+        // Id no thread holds yet.
         if (persisted?.Chats == null) return;
 
         foreach (var src in persisted.Chats)
@@ -133,6 +135,7 @@ public partial class Page_T15_NovumCzechChat : ComponentBase, IAsyncDisposable
 
             var localOnly = src.Messages
                 .Where(m => m.SenderId == ME_ID && m.Delivery != ChatDeliveryState.Sent)
+                .Where(m => !_globalData.CHAT_State.Chats.Any(c => c.Messages.Any(x => x.Id == m.Id)))
                 .ToList();
 
             if (localOnly.Count == 0) continue;
