@@ -149,6 +149,8 @@ public partial class COMPONENT_OsivaBitGrid : ProductFunctionsComponentWithUnitC
     // Reset sorting v gridu (přes Syncfusion API)
     public async Task ResetGridOrder()
     {
+        // Before loading finishes the grid does not exist, and the click does nothing.
+        if (GRID_List == null) return;
         // 1) smaž aktuální řazení
         await GRID_List.ClearSortingAsync();
 

@@ -561,6 +561,9 @@ namespace tech.pritenix.portal.Components.Pages
 
         public async Task ResetGridOrder()
         {
+            // Before loading finishes the grid does not exist, and the click does nothing.
+            if (GRID_List == null) return;
+
             // Clear first, so the default order replaces the user's sort instead of being added to
             // it.
             await GRID_List.ClearSortingAsync();

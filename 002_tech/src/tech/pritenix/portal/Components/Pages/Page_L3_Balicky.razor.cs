@@ -117,6 +117,9 @@ namespace tech.pritenix.portal.Components.Pages
 
         public async Task ResetGridOrder()
         {
+            // Before loading finishes the grid does not exist, and the click does nothing.
+            if (GRID_List == null) return;
+
             // Restores the same Poradi, then CisloBalicku order declared in the grid markup.
             await GRID_List.ClearSortingAsync();
 

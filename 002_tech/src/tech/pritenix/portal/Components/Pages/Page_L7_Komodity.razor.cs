@@ -426,6 +426,9 @@ public partial class Page_L7_Komodity : ProductFunctionsComponentWithUnitChange,
     /// <returns></returns>
     public async Task ResetGridOrder()
     {
+        // Before loading finishes the grid does not exist, and the click does nothing.
+        if (GRID_List == null) return;
+
         // Sorting is cleared first, so the result is exactly the default order declared in the
         // markup.
         await GRID_List.ClearSortingAsync();

@@ -596,6 +596,9 @@ public partial class Page_T07_SouhrnObjednavkyPoptavkyNabidky : ProductFunctions
     /// </summary>
     public async Task ResetGridOrder()
     {
+        // Before loading finishes the grid does not exist, and the click does nothing.
+        if (GRID_POPOTAVKA_LIST == null) return;
+
         // Sorting is cleared first so that no earlier sort columns stay ahead of these. Pripravek
         // only breaks ties within the same Poradi.
         await GRID_POPOTAVKA_LIST.ClearSortingAsync();

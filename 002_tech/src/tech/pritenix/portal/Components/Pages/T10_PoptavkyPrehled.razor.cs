@@ -950,6 +950,8 @@ namespace tech.pritenix.portal.Components.Pages
         /// </summary>
         public async Task ResetGridOrder()
         {
+            // Before loading finishes the grid does not exist, and the click does nothing.
+            if (GRID_ListPoptavka == null) return;
             await GRID_ListPoptavka.ClearSortingAsync();
             var sortColumns = new List<SortColumn>
             {
