@@ -1295,6 +1295,10 @@ namespace Syncfusion.Blazor.InteractiveChat
                 {
                     Messages[index] = newMessage;
                 }
+                else
+                {
+                    Messages.RemoveAt(index);
+                }
             }
             else
             {

@@ -205,6 +205,12 @@ public class ChatTests : BunitContext
         });
         ClickIcon(chat, "#m1 .e-chat-trash");
         Assert.Single(messages);
+        var refused = Chat(new List<ChatMessage>(), send: a => a.Cancel = true);
+        Type(refused, ChatEditor, "Not this");
+        Enter(refused, ChatEditor);
+        refused.Render();
+        Assert.Empty(refused.Instance.Messages);
+        Assert.Empty(refused.FindAll(".e-message-item"));
 
         var prompts = new List<AssistViewPrompt> { new() { Prompt = "Q", Response = "A" } };
         var assist = Assist(prompts, b =>
