@@ -931,9 +931,9 @@ namespace Syncfusion.Blazor.InteractiveChat
 
         private void GroupMessages()
         {
-            if (Messages == null || Messages.Count == 0) return;
             groupedMessages.Clear();
             GroupedToolbarItems.Clear();
+            if (Messages == null || Messages.Count == 0) return;
             List<ChatMessage> listOfMessages = new List<ChatMessage>();
 
             List<List<MessageToolbarItem>> listOfToolbar = new List<List<MessageToolbarItem>>();
@@ -1930,7 +1930,7 @@ namespace Syncfusion.Blazor.InteractiveChat
                         itemsBuilder.AddAttribute(10, "TabIndex", toolbarItem.TabIndex);
                         itemsBuilder.AddAttribute(11, "OnClick", EventCallback.Factory.Create<Syncfusion.Blazor.Navigations.ClickEventArgs>(this, (Syncfusion.Blazor.Navigations.ClickEventArgs args) =>
                         {
-                            _ = MessageOptionsToolbarItemClick(args, groupMessage, toolbarItem);
+                            return MessageOptionsToolbarItemClick(args, groupMessage, toolbarItem);
                         }));
                         if (toolbarItem.Template != null)
                         {

@@ -107,6 +107,17 @@ public class ChatTests : BunitContext
         Assert.DoesNotContain(messages, m => m.ID == "m2");
         Assert.Empty(cut.FindAll("#m2"));
         Assert.Contains("none", cut.Find(".e-pinned-message-wrapper").GetAttribute("style"));
+
+        // An asynchronous click handler is awaited, so the delete that follows it is shown.
+        var awaited = Chat(new List<ChatMessage> { new() { ID = "a1", Author = Ann, Text = "Gone" } }, b =>
+        {
+            b.OpenComponent<MessageToolbar>(0);
+            b.AddAttribute(1, nameof(MessageToolbar.ItemClicked), EventCallback.Factory.Create<MessageToolbarItemClickedEventArgs>(this, async _ => await Task.Delay(50)));
+            b.AddAttribute(2, nameof(MessageToolbar.ChildContent), (RenderFragment)(i => { i.OpenComponent<MessageToolbarItem>(3); i.AddAttribute(4, "IconCss", "e-icons e-chat-trash"); i.CloseComponent(); }));
+            b.CloseComponent();
+        });
+        ClickIcon(awaited, "#a1 .e-chat-trash");
+        awaited.WaitForAssertion(() => Assert.Empty(awaited.FindAll("#a1")));
     }
 
     [Fact]
@@ -131,6 +142,12 @@ public class ChatTests : BunitContext
         Type(cut, ChatEditor, "d");
         Enter(cut, ChatEditor);
         Assert.Equal(3, cut.FindAll(".e-message-item").Select(e => e.Id).Distinct().Count());
+
+        var only = Chat(new List<ChatMessage> { new() { ID = "o1", Author = Ann, Text = "Only" } });
+        ClickIcon(only, "#o1 .e-chat-trash");
+        Type(only, ChatEditor, "New");
+        Enter(only, ChatEditor);
+        Assert.Equal(new[] { "New" }, Texts(only, ".e-message-item .e-text"));
     }
 
     [Fact]
