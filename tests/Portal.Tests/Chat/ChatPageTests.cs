@@ -65,6 +65,13 @@ public class ChatPageTests(HubStandIn hub) : IClassFixture<HubStandIn>
 
         await repHub.SendChatMessage(new ChatMessage_DTO { Id = "r1", ThreadId = "zak-agro", SenderId = "PU01", SenderName = "Petr Svoboda", Text = "Zítra expedujeme." });
         page.WaitForAssertion(() => Assert.Contains("Zítra expedujeme.", page.Markup), TimeSpan.FromSeconds(10));
+        // The thread list's search marks what it finds, accented letters too, and leaves the rest of the text as it is.
+        Task Search(string text) => page.InvokeAsync(() => page.Find("input[type=search]").Input(text));
+        await Search("zítra");
+        Assert.Equal("Zítra", page.Find(".ci-snippet mark").TextContent);
+        await Search("e");
+        Assert.Equal("Zítra expedujeme.", page.Find(".ci-snippet").TextContent);
+        await Search("");
 
         // A reload renders the page anew from the portal's state; a restarted portal gets the thread from the hub.
         await ctx.DisposeComponentsAsync();

@@ -990,12 +990,12 @@ public partial class Page_T15_NovumCzechChat : ComponentBase, IAsyncDisposable
         if (string.IsNullOrWhiteSpace(ChatSearch))
             return new MarkupString(HtmlEncoder.Default.Encode(text));
 
-        // The text is HTML-encoded before <mark> is inserted, because MarkupString renders raw
-        // HTML. Regex.Escape makes the search text match literally.
-        var encoded = HtmlEncoder.Default.Encode(text);
+        // The search matches the text itself; each piece is HTML-encoded before <mark> is put
+        // around the matches, because MarkupString renders raw HTML. Regex.Escape makes the search
+        // text match literally, and the group keeps each match at an odd index of the split.
         var pattern = Regex.Escape(ChatSearch.Trim());
-        var result = Regex.Replace(encoded, pattern, m => $"<mark>{m.Value}</mark>",
-            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        var result = string.Concat(Regex.Split(text, $"({pattern})", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)
+            .Select((part, i) => i % 2 == 1 ? $"<mark>{HtmlEncoder.Default.Encode(part)}</mark>" : HtmlEncoder.Default.Encode(part)));
 
         return new MarkupString(result);
     }
