@@ -1465,7 +1465,8 @@ namespace Syncfusion.Blazor.InteractiveChat
             return Sanitizer.Sanitize(message != null ? message.Text : replyMessage.Text);
         }
 
-        // Message text is the editor's HTML and is shown as markup: scripts, handlers and other unsafe markup are removed first.
+        // Message text is the editor's HTML and is shown as markup: scripts, handlers and other
+        // unsafe markup are removed first.
         private static readonly HtmlSanitizer Sanitizer = new HtmlSanitizer();
 
         private static string GetMentionChipElement(UserModel user)
